@@ -1,0 +1,7 @@
+using System.Media;
+using System.Windows.Forms;
+using static LansaLin.LansaLinRes;
+
+namespace LansaLin
+{
+}
