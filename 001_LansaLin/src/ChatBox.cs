@@ -2829,7 +2829,7 @@ internal class ChatBox : UserControl
     /// </summary>
     private void ShowChatPicker(ToolStripDropDown popup, Control anchor)
     {
-        Rectangle working = Screen.FromControl(anchor).WorkingArea;
+        Rectangle working = System.Windows.Forms.Screen.FromControl(anchor).WorkingArea;
         Point location = anchor.PointToScreen(
             new Point(anchor.Width - popup.Width, -popup.Height - 6));
         location.X = Math.Max(working.Left, Math.Min(location.X, working.Right - popup.Width));

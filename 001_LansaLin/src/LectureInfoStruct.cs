@@ -2,23 +2,6 @@ using System;
 
 namespace LansaLin
 {
-    /// <summary>
-    /// Option ids passed to ApplyOption; each value picks which field is set, so renumbering
-    /// changes which setting a caller's id touches.
-    /// </summary>
-    enum LectureOption : uint
-    {
-        ChatPermission = 0,
-        AllowWhisper = 1,
-        AllowWhisperStudent2Student = 2,
-        AllowScreenCapture = 3,
-        ShowUserList = 4,
-        AllowRecord = 5,
-        CloseWait4Request = 6,
-        CloseWait4Disconnected = 7,
-        KickedSeconds = 8,
-    }
-
 #pragma warning disable 169
     /// <summary>
     /// # LectureInfo 클래스

@@ -69,7 +69,7 @@ namespace LansaLin
             }
             Rectangle screen = anchor.RectangleToScreen(anchor.ClientRectangle);
             Rectangle bounds = GetAnchoredPopupBounds(screen, popup.Size,
-                Screen.FromControl(anchor).WorkingArea);
+                System.Windows.Forms.Screen.FromControl(anchor).WorkingArea);
             popup.StartPosition = FormStartPosition.Manual;
             popup.Location = bounds.Location;
         }
@@ -81,7 +81,7 @@ namespace LansaLin
         internal static void ApplyPopupSize(Form form, UiPopupRole role) {
             Size logicalSize = GetPopupSize(role);
             float scale = form.DeviceDpi / 96f;
-            Rectangle work = Screen.FromControl(form.Owner ?? form).WorkingArea;
+            Rectangle work = System.Windows.Forms.Screen.FromControl(form.Owner ?? form).WorkingArea;
             // Frame size is the outer size minus the client size and is added so that the minimums
             // cover the whole window.
             Size chrome = new Size(form.Width - form.ClientSize.Width,
@@ -425,7 +425,7 @@ namespace LansaLin
         }
 
         private static void ApplyMainWindowSize(Form form) {
-            var work = Screen.FromControl(form).WorkingArea;
+            var work = System.Windows.Forms.Screen.FromControl(form).WorkingArea;
             // The teacher window is larger and capped at the working area, then centred with no
             // negative offset.
             int width = Math.Min(Config.IsTeacher ? 1280 : 880, work.Width), height = Math.Min(Config.IsTeacher ? 820 : 680, work.Height);

@@ -54,7 +54,7 @@ namespace LansaLin {
             ModernTheme.ApplyForm(this);
             root.BringToFront();
             ApplyExportStyle();
-            var work = Screen.FromControl(this).WorkingArea;
+            var work = System.Windows.Forms.Screen.FromControl(this).WorkingArea;
             // Keeps the window 24 pixels inside the working area on small screens. MinimumSize can
             // still be larger than this.
             Size = new Size(Math.Min(760, work.Width - 24), Math.Min(600, work.Height - 24));

@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using LansaLin.Protocol;
-using LansaLin.Protocol.Model;
-using LansaLin.Protocol.Packet.Structure;
 
 namespace LansaLin;
 

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Diagnostics;
 using System.Windows.Forms;
-using WMPLib;
 using System.Net.NetworkInformation;
 using LansaLin.Client;
 using System.Text;
@@ -13,10 +12,7 @@ using System.Drawing;
 using System.Threading;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
-using ContextMenusCommon;
 using Microsoft.Win32;
-using AVControl.Utils;
-using AVControl;
 using System.Linq;
 
 namespace LansaLin

@@ -85,7 +85,7 @@ namespace LansaLin
                 return;
             }
             studioWindowBoundsApplied = true;
-            Rectangle work = Screen.FromControl(this).WorkingArea;
+            Rectangle work = System.Windows.Forms.Screen.FromControl(this).WorkingArea;
             // The screen can be smaller than the redesigned studio geometry;
             // never preserve lower bounds or an excessive maximum from startup.
             MaximumSize = Size.Empty;

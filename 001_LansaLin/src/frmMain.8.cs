@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using LansaLin.Network;
 using LansaLin.Screen;
-using LansaLin.Util;
 
 namespace LansaLin
 {

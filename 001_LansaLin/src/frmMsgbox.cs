@@ -128,7 +128,7 @@ namespace LansaLin
                 var header = Controls["modernWindowHeader"];
                 var wanted = rowHeight + panel1.Padding.Vertical + panel2.Height + (header == null ? 42 : header.Height) + Padding.Vertical;
                 var owner = Owner ?? this;
-                var workingArea = Screen.FromControl(owner).WorkingArea;
+                var workingArea = System.Windows.Forms.Screen.FromControl(owner).WorkingArea;
                 var maxHeight = Math.Max(1, workingArea.Height - (Height - ClientSize.Height) - 24);
                 // The form only grows here, never shrinks, and the height is capped at the working
                 // area minus the frame and a 24-pixel margin.
@@ -175,7 +175,7 @@ namespace LansaLin
             // A disposed owner, or the dialog itself as its own owner, cannot be passed to
             // ShowDialog, so either falls back to no owner.
             if (owner != null && (owner.IsDisposed || owner == this)) owner = null;
-            var ownerBounds = owner == null ? Screen.PrimaryScreen.WorkingArea : Screen.FromControl(owner).WorkingArea;
+            var ownerBounds = owner == null ? System.Windows.Forms.Screen.PrimaryScreen.WorkingArea : System.Windows.Forms.Screen.FromControl(owner).WorkingArea;
             var s = DeviceDpi / 96f;
             var needWidth = TextRenderer.MeasureText(msg, lblMsg.Font).Width + panel1.Padding.Horizontal + (icon != null ? lblImage.Width + lblMsg.Padding.Horizontal : 0) + 16;
             var horizontalExtra = Width - ClientSize.Width;

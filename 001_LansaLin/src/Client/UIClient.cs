@@ -1,6 +1,5 @@
 using FragLabs.Audio.Codecs;
 using LansaLin.Screen;
-using LansaLin.Client.Login;
 using System;
 using System.Collections.Generic;
 using System.IO;
