@@ -18,6 +18,7 @@ namespace LansaLin {
 
     public bool   SrcCopy {
       // SourceCopy replaces destination pixels, alpha included; SourceOver blends onto them.
+      get { return myGraphics.CompositingMode == System.Drawing.Drawing2D.CompositingMode.SourceCopy; }
       set {
         if (value)
           myGraphics.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;

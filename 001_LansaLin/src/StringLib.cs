@@ -12,7 +12,7 @@ namespace LansaLin
 {
     internal static class StringLib
     {
-        public static bool StrEquals(string lhs, string rhs, bool CaseSensitive = true)
+        public static bool StrEquals(this string lhs, string rhs, bool CaseSensitive = true)
         {
             try
             {
@@ -65,7 +65,7 @@ namespace LansaLin
         }
 
 
-        public static bool StrEqualsRight(string FullStr, string RightStr, bool CaseSensitive = true)
+        public static bool StrEqualsRight(this string FullStr, string RightStr, bool CaseSensitive = true)
         {
             try
             {
@@ -161,7 +161,7 @@ namespace LansaLin
             return Encoding.UTF8.GetString(BytesStr, offset, len);
         }
 
-        public static byte[] StrToBytes(string str)
+        public static byte[] StrToBytes(this string str)
         {
             var encoding = new System.Text.UTF8Encoding();
             var ret = encoding.GetBytes(str);

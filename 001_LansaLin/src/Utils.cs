@@ -222,7 +222,9 @@ namespace LansaLin
             INFO                    = 0x03000000,
             DEBUG                   = 0x02000000,
             NO_FILE                 = 0x01000000,
+            PARANOIA                = 0x00800000,
             DO_NOT_CONSOLE_WRITE    = 0x00000001,
+            SKIP                    = 0x00000002,
         }
         private const LEVEL DEFAULT_LOG_LEVEL = LEVEL.INFO;
         public static LEVEL LogLevel = LEVEL.INFO;
@@ -1377,5 +1379,266 @@ namespace LansaLin
         }
 
         public int BufferOffset => myOffset;
+    }
+
+    /// <summary>
+    /// Shared helpers. Int16/32/64 and PutInt16/32/64 use network byte order (big-endian), the
+    /// order BitFields packs in, for every number on the wire.
+    /// </summary>
+    static class Utils
+    {
+        private static readonly Stopwatch AppWatch = Stopwatch.StartNew();
+
+        /// <summary>
+        /// Milliseconds since the program started; never goes backward.
+        /// </summary>
+        public static long AppMilliSec => AppWatch.ElapsedMilliseconds;
+
+        public static bool IsUIThread => Application.MessageLoop;
+
+        public static void SafeDispose<T>(ref T obj) where T : IDisposable
+        {
+            T tmp = obj;
+            obj = default(T);
+            if (tmp == null)
+                return;
+            try
+            {
+                tmp.Dispose();
+            }
+            catch (Exception e)
+            {
+                D.Dump(D.LEVEL.ERROR, e);
+            }
+        }
+
+        public static void SafeClear<T>(ref LinkedList<T> list)
+        {
+            list?.Clear();
+            list = null;
+        }
+
+        public static void SafeClear<T>(ref Queue<T> queue)
+        {
+            queue?.Clear();
+            queue = null;
+        }
+
+        public static bool IsNull<T>(T obj) => obj == null;
+        public static bool IsArrayEmpty<T>(T[] arr) => arr == null || arr.Length == 0;
+        public static bool IsListEmpty<T>(ICollection<T> list) => list == null || list.Count == 0;
+
+        public static bool IsArrayEqual(byte[] lhs, byte[] rhs)
+        {
+            if (lhs == null || rhs == null)
+                return lhs == rhs;
+            return lhs.Length == rhs.Length && lhs.SequenceEqual(rhs);
+        }
+
+        /// <summary>
+        /// Missing keys give default (null for the user maps).
+        /// </summary>
+        public static V GetValue<K, V>(this Dictionary<K, V> dict, K key)
+        {
+            V value;
+            dict.TryGetValue(key, out value);
+            return value;
+        }
+
+        /// <summary>
+        /// Milliseconds from dt to now; DateTime.MinValue gives a very large number.
+        /// </summary>
+        public static long GetElapsedNow(this DateTime dt)
+        {
+            return (long)(DateTime.Now - dt).TotalMilliseconds;
+        }
+
+        public static TimeSpan MilliSec2TimeSpan(long ms) => TimeSpan.FromMilliseconds(ms);
+
+        /// <summary>
+        /// Playback position as h:mm:ss.
+        /// </summary>
+        public static string GetFormattedTime(int ms)
+        {
+            TimeSpan t = TimeSpan.FromMilliseconds(Math.Max(ms, 0));
+            return ((int)t.TotalHours).ToString() + t.ToString(@"\:mm\:ss");
+        }
+
+        public static string GetNowString(bool WithMilliSec)
+        {
+            return DateTime.Now.ToString(WithMilliSec ? "yyyy-MM-dd HH:mm:ss.fff" : "yyyy-MM-dd HH:mm:ss");
+        }
+
+        /// <summary>
+        /// Byte count in megabytes, right-aligned to width characters, e.g. "   1.50M".
+        /// </summary>
+        public static string IntToMegaStr(long value, int width)
+        {
+            return (value / 1048576.0).ToString("0.00").PadLeft(width) + "M";
+        }
+
+        /// <summary>
+        /// Division rounded up: Div1(100, 8) is 13.
+        /// </summary>
+        public static int Div1(int value, int divisor) => (value + divisor - 1) / divisor;
+
+        public static string GetExeName()
+        {
+            Assembly asm = Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+            return Path.GetFileName(asm.Location);
+        }
+
+        /// <summary>
+        /// Joins a folder and a relative path written with '\' so it works on any platform.
+        /// </summary>
+        public static string MakePath(string dir, string sub)
+        {
+            return Path.Combine(dir, sub.Replace('\\', Path.DirectorySeparatorChar));
+        }
+
+        /// <summary>
+        /// Creates the folder that will hold the file FileName.
+        /// </summary>
+        public static void MakeDirPath(string FileName)
+        {
+            string dir = Path.GetDirectoryName(Path.GetFullPath(FileName));
+            if (!string.IsNullOrEmpty(dir))
+                Directory.CreateDirectory(dir);
+        }
+
+        public static short Int16(byte[] buf, int offset)
+        {
+            return (short)((buf[offset] << 8) | buf[offset + 1]);
+        }
+
+        public static ushort Int16u(byte[] buf, int offset)
+        {
+            return (ushort)Int16(buf, offset);
+        }
+
+        public static int Int32(byte[] buf, int offset)
+        {
+            return (buf[offset] << 24) | (buf[offset + 1] << 16) | (buf[offset + 2] << 8) | buf[offset + 3];
+        }
+
+        public static long Int64(byte[] buf, int offset)
+        {
+            return ((long)Int32(buf, offset) << 32) | (uint)Int32(buf, offset + 4);
+        }
+
+        public static void PutInt16(byte[] buf, int offset, short value)
+        {
+            buf[offset] = (byte)(value >> 8);
+            buf[offset + 1] = (byte)value;
+        }
+
+        public static void PutInt16(byte[] buf, int offset, ushort value)
+        {
+            PutInt16(buf, offset, (short)value);
+        }
+
+        public static void PutInt32(byte[] buf, int offset, int value)
+        {
+            buf[offset] = (byte)(value >> 24);
+            buf[offset + 1] = (byte)(value >> 16);
+            buf[offset + 2] = (byte)(value >> 8);
+            buf[offset + 3] = (byte)value;
+        }
+
+        public static void PutInt64(byte[] buf, int offset, long value)
+        {
+            PutInt32(buf, offset, (int)(value >> 32));
+            PutInt32(buf, offset + 4, (int)value);
+        }
+
+        public static byte[] GetMD5(byte[] data)
+        {
+            using (MD5 md5 = MD5.Create())
+            {
+                return md5.ComputeHash(data);
+            }
+        }
+
+        /// <summary>
+        /// zlib stream (RFC 1950): 2-byte header, deflate data, Adler-32 of the input. Null on
+        /// failure.
+        /// </summary>
+        public static byte[] Compress(byte[] data)
+        {
+            try
+            {
+                var ms = new MemoryStream();
+                ms.WriteByte(0x78);
+                ms.WriteByte(0x9C);
+                using (var deflate = new System.IO.Compression.DeflateStream(ms, System.IO.Compression.CompressionLevel.Optimal, true))
+                {
+                    deflate.Write(data, 0, data.Length);
+                }
+                byte[] adler = new byte[4];
+                PutInt32(adler, 0, (int)Adler32(data));
+                ms.Write(adler, 0, 4);
+                return ms.ToArray();
+            }
+            catch (Exception e)
+            {
+                D.Dump(D.LEVEL.ERROR, e);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Reverses Compress; null when the data is not a valid zlib stream.
+        /// </summary>
+        public static byte[] Decompress(byte[] data)
+        {
+            try
+            {
+                if (data.Length < 6 || (data[0] & 0x0F) != 8 || ((data[0] << 8) | data[1]) % 31 != 0)
+                    return null;
+                var output = new MemoryStream();
+                using (var deflate = new System.IO.Compression.DeflateStream(new MemoryStream(data, 2, data.Length - 6), System.IO.Compression.CompressionMode.Decompress))
+                {
+                    deflate.CopyTo(output);
+                }
+                byte[] rv = output.ToArray();
+                if ((uint)Int32(data, data.Length - 4) != Adler32(rv))
+                    return null;
+                return rv;
+            }
+            catch (Exception e)
+            {
+                D.Dump(D.LEVEL.ERROR, e);
+                return null;
+            }
+        }
+
+        private static uint Adler32(byte[] data)
+        {
+            uint a = 1, b = 0;
+            foreach (byte v in data)
+            {
+                a = (a + v) % 65521;
+                b = (b + a) % 65521;
+            }
+            return (b << 16) | a;
+        }
+
+        /// <summary>
+        /// Plays 16-bit mono PCM faster by taking every speed-th sample: at 2x, 4800 bytes become
+        /// 2400.
+        /// </summary>
+        public static byte[] ApplyAudio16Speed(byte[] pcm, float speed)
+        {
+            int samples = pcm.Length / 2;
+            int count = (int)(samples / speed);
+            byte[] rv = new byte[count * 2];
+            for (int i = 0; i < count; i++)
+            {
+                int src = Math.Min((int)(i * speed), samples - 1);
+                rv[i * 2] = pcm[src * 2];
+                rv[i * 2 + 1] = pcm[src * 2 + 1];
+            }
+            return rv;
+        }
     }
 }

@@ -420,9 +420,9 @@ namespace LansaLin
                 UpdateBroadcastSelectionLabels();
                 bool screenOn = connected && myScreenOnAir;
                 bool audioOn = connected && myAudioOnAir;
-                // When there is no connection the state is forced to AUDIOVIDEO_NONE, so the
+                // When there is no connection the state is forced to NONE, so the
                 // transmit button shows "start" and the accent colour.
-                var on = connected ? GetAllOnAir() : ALL_ONAIR_FLAG.AUDIOVIDEO_NONE;
+                var on = connected ? GetAllOnAir() : ALL_ONAIR_FLAG.NONE;
                 // The role layout is applied only while connected, because the role is not settled
                 // before that.
                 if (connected) ApplyStudioRoleLayout(isTeacher);
@@ -442,12 +442,12 @@ namespace LansaLin
                 modernMicrophoneButton.Text = audioLabel + (audioOn ? " 켜짐" : " 꺼짐");
                 modernMicrophoneButton.AccessibleName = audioLabel + " 켜기 / 끄기";
                 modernMicrophoneButton.SetActive(false, StudioPalette.Accent);
-                UpdateBroadcastConsoleState(connected, audioOn, screenOn, on != ALL_ONAIR_FLAG.AUDIOVIDEO_NONE);
+                UpdateBroadcastConsoleState(connected, audioOn, screenOn, on != ALL_ONAIR_FLAG.NONE);
                 if (myScreenForm != null && !myScreenForm.IsDisposed) myScreenForm.UpdateMicrophoneButton(audioOn);
-                modernTransmitButton.SetIcon(on == ALL_ONAIR_FLAG.AUDIOVIDEO_NONE ? "vod-play" : "vod-stop", false);
-                modernTransmitButton.Text = on == ALL_ONAIR_FLAG.AUDIOVIDEO_NONE ? "전송 시작" : "전송 중지";
+                modernTransmitButton.SetIcon(on == ALL_ONAIR_FLAG.NONE ? "vod-play" : "vod-stop", false);
+                modernTransmitButton.Text = on == ALL_ONAIR_FLAG.NONE ? "전송 시작" : "전송 중지";
                 SetStudioToolTip(modernTransmitButton, modernTransmitButton.Text);
-                modernTransmitButton.SetActive(true, on == ALL_ONAIR_FLAG.AUDIOVIDEO_NONE ? StudioPalette.Accent : StudioPalette.Danger);
+                modernTransmitButton.SetActive(true, on == ALL_ONAIR_FLAG.NONE ? StudioPalette.Accent : StudioPalette.Danger);
                 studioAllChatButton.AccessibleName = connected ? ClientVar.myClient.LectureInfo.ChatPermissionLabel : "전체 채팅 허용";
                 SetStudioToolTip(studioAllChatButton, studioAllChatButton.AccessibleName);
                 // The button shows as active only while connected and ChatPermission is 0.

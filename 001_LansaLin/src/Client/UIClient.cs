@@ -134,7 +134,7 @@ namespace LansaLin.Client
 		}
 		public override void ClientRecv_UserLoginFailed(LANSALIN_ERROR_CODE ErrorCode) 
 		{
-			if (ErrorCode == LANSALIN_ERROR_CODE.ERROR_CODE_UNKNOWN) 
+			if (ErrorCode == LANSALIN_ERROR_CODE.UNKNOWN_ERROR) 
 			{
 				D.NeverHere();
 				return;
@@ -144,7 +144,7 @@ namespace LansaLin.Client
 		}
         protected override void ClientRecv_ErrorCodeNormal(LANSALIN_ERROR_CODE ErrorCode) 
 		{
-			if (ErrorCode == LANSALIN_ERROR_CODE.ERROR_CODE_UNKNOWN || ErrorCode.IsLogout()) 
+			if (ErrorCode == LANSALIN_ERROR_CODE.UNKNOWN_ERROR || ErrorCode.IsLogout()) 
 			{
 				D.NeverHere();
 				return;
@@ -179,7 +179,7 @@ namespace LansaLin.Client
 				return;
                 
             }
-			if (ErrorCode == LANSALIN_ERROR_CODE.ERROR_CODE_UNKNOWN || ErrorCode.IsLogout() == false) 
+			if (ErrorCode == LANSALIN_ERROR_CODE.UNKNOWN_ERROR || ErrorCode.IsLogout() == false) 
 			{
 				D.NeverHere();
 				return;

@@ -335,7 +335,7 @@ namespace LansaLin.ClientSession
                             LANSALIN_ERROR_CODE loginResult = gb.GetEnum<LANSALIN_ERROR_CODE>();
                             // When login fails, the rest of the packet is not parsed, including
                             // the END code and the check for leftover bytes.
-                            if (loginResult != LANSALIN_ERROR_CODE.NONE)
+                            if (loginResult != LANSALIN_ERROR_CODE.OK)
                             {
                                 BaseClient.ClientRecv_UserLoginFailed(loginResult);
                                 return;
@@ -418,7 +418,7 @@ namespace LansaLin.ClientSession
                                 D.NeverHere();
                                 return;
                             }
-                            LansaLin.ClientSession.ClientCasterStruct[] screens = new ClientCasterStruct[CASTER_COUNT];
+                            ClientCasterStruct[] screens = new ClientCasterStruct[CASTER_COUNT];
                             for (int i = 0; i < screens.Length; ++i)
                             {
                                 screens[i] = ClientCasterStruct.GetFromBuffer(gb);
@@ -444,7 +444,7 @@ namespace LansaLin.ClientSession
             {
                 PutBuffer sb = new PutBuffer();
 
-                sb.Put16((ushort)CHAT_PACKET_CODE.RELAY_SCREEN_REFRESH);
+                sb.Put16((ushort)CHAT_PACKET_CODE.SCREEN_REFRESH);
                 sb.Put16((ushort)CHAT_PACKET_CODE.END);
                 mySocket.SendQueue.EnqueueChat(sb.ToByteArray(TOKEN_ID.CHAT));
                 // A refresh request uses up a local sequence number even though the number is not

@@ -300,7 +300,7 @@ namespace LansaLin.Screen
             { D.NeverHere(); return; }
             PortBitmap newBmp = PortBitmap.FromPixelBuffer(
                     w, h,
-                    bytes_per_pixel == 2 ? PortBitmap.PortPixelFormat.Format16bppRgb555 : PortBitmap.PortPixelFormat.Format24bppRgb,
+                    bytes_per_pixel == 2 ? PortBitmap.PortPixelFormat.Format16bppRgb565 : PortBitmap.PortPixelFormat.Format24bppRgb,
                     bytes);
             PortBitmap oldBmp;
             lock (LOCK_OBJ_UNPACK_FUNC)

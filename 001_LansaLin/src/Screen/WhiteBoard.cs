@@ -226,7 +226,7 @@ namespace LansaLin.Screen
 
         private void UpdateBitmap(PortGraphics gw)
         {
-            var copyMode = gw.CopyMode;
+            var copyMode = gw.SrcCopy;
 
             #region Whiteboard情報の描画
             if (myWhiteBoard != null)

@@ -52,7 +52,7 @@ namespace LansaLin.ServerTools
         {
             GetBuffer gb = Command(cmd, req);
             LANSALIN_ERROR_CODE code = gb.GetEnum<LANSALIN_ERROR_CODE>();
-            if (code != LANSALIN_ERROR_CODE.SUCCESS)
+            if (code != LANSALIN_ERROR_CODE.OK)
                 throw new LansaLinException(code);
             IPEndPoint ep = gb.GetIPEndPoint();
             bool IsTeacher = gb.GetBool();
