@@ -25,9 +25,9 @@ namespace LansaLin {
     public IniFile(string FilePath)
     {
       this.myFilePath = FilePath;
-      // A name with no backslash gets ".\" in front, because the Win32 profile functions look in
-      // the Windows directory for a bare file name.
-      if (this.myFilePath.IndexOf('\\') < 0)
+      // A name with no directory separator gets ".\" in front, because the Win32 profile functions
+      // look in the Windows directory for a bare file name.
+      if (this.myFilePath.IndexOf('\\') < 0 && this.myFilePath.IndexOf(System.IO.Path.DirectorySeparatorChar) < 0)
         this.myFilePath = ".\\" + this.myFilePath;
     }
 
