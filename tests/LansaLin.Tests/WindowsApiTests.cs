@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using LansaLin;
@@ -6,34 +7,33 @@ using Xunit;
 
 namespace LansaLin.Tests
 {
-    // Runs with the Windows stand-in of stubs/win32 (MONO_CONFIG from LansaLin.Tests.runsettings).
+    // Runs on the Windows stand-in of stubs/win32 (the runsettings that its win32.targets writes).
     public class WindowsApiTests
     {
-        // A native call that fails inside a window procedure reaches Application.ThreadException.
-        static Exception FaultWhile(Action action)
+        [Fact]
+        public void ChatInputOnResizableFormCreatesItsHandles()
         {
+            // A native call that fails inside a window procedure reaches Application.ThreadException.
             Exception fault = null;
             ThreadExceptionEventHandler record = (sender, e) => fault = e.Exception;
             Application.ThreadException += record;
             try
             {
-                action();
+                using (var form = new Form { Size = new Size(400, 300) })
+                using (new StudioWindowResize(form))
+                {
+                    var input = new NativeChatInput { PlaceholderText = "메시지" };
+                    form.Controls.Add(input);
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.True(input.IsHandleCreated);
+                }
             }
             finally
             {
                 Application.ThreadException -= record;
             }
-            return fault;
-        }
-
-        [Fact]
-        public void ChatInputCreatesItsHandle()
-        {
-            Assert.Null(FaultWhile(() =>
-            {
-                using (var input = new NativeChatInput { PlaceholderText = "메시지" })
-                    Assert.NotEqual(IntPtr.Zero, input.Handle);
-            }));
+            Assert.Null(fault);
         }
     }
 }
