@@ -16,6 +16,8 @@ typedef struct { int x, y; } POINT;
 /* libgdiplus fills more of BitmapData than GDI+ declares (palette, properties, dpi...): room is left for it. */
 typedef struct { unsigned width, height; int stride, format; void *scan0; uintptr_t reserved; char more[128]; } BitmapData;
 typedef struct { int x, y, w, h; } GpRect;
+typedef struct { unsigned version; void *callback; BOOL no_thread, no_codecs; } GdiplusStartupInput;
+int GdiplusStartup(uintptr_t *token, const GdiplusStartupInput *input, void *output);
 int GdipCreateBitmapFromScan0(int w, int h, int stride, int format, void *scan0, void **bitmap);
 int GdipDisposeImage(void *image);
 int GdipGetImageWidth(void *image, unsigned *w);
@@ -233,10 +235,19 @@ BOOL DeleteDC(void *dc)
     return o != NULL;
 }
 
+/* A program may ask for a GDI bitmap before System.Drawing has started GDI+ (a second start does nothing). */
+static int new_bitmap(int w, int h, int stride, int format, void *scan0, void **bitmap)
+{
+    static uintptr_t token;
+    static const GdiplusStartupInput version1 = { 1 };
+    if (!token) GdiplusStartup(&token, &version1, NULL);
+    return GdipCreateBitmapFromScan0(w, h, stride, format, scan0, bitmap);
+}
+
 void *CreateCompatibleBitmap(void *dc, int w, int h)
 {
     void *bitmap = NULL;
-    if (w <= 0 || h <= 0 || GdipCreateBitmapFromScan0(w, h, 0, FORMAT_32RGB, NULL, &bitmap) != 0) return NULL;
+    if (w <= 0 || h <= 0 || new_bitmap(w, h, 0, FORMAT_32RGB, NULL, &bitmap) != 0) return NULL;
     add_object(BITMAP, bitmap);
     return bitmap;
 }
@@ -249,7 +260,7 @@ void *CreateDIBSection(void *dc, const BitmapInfoHeader *info, unsigned usage, v
     void *bitmap = NULL, *memory;
     *bits = NULL;
     if (info->bit_count != 32 || w <= 0 || h <= 0 || !(memory = calloc((size_t)w * h, 4))) return NULL;
-    if (GdipCreateBitmapFromScan0(w, h, w * 4, FORMAT_32PARGB, memory, &bitmap) != 0) { free(memory); return NULL; }
+    if (new_bitmap(w, h, w * 4, FORMAT_32PARGB, memory, &bitmap) != 0) { free(memory); return NULL; }
     add_object(BITMAP, bitmap)->bits = memory;
     *bits = memory;
     return bitmap;
@@ -300,7 +311,7 @@ static void *grab_bitmap(int sx, int sy, int w, int h)
     void *bitmap = NULL;
     BitmapData data;
     GpRect rect = { 0, 0, w, h };
-    if (w <= 0 || h <= 0 || GdipCreateBitmapFromScan0(w, h, 0, FORMAT_32ARGB, NULL, &bitmap) != 0) return NULL;
+    if (w <= 0 || h <= 0 || new_bitmap(w, h, 0, FORMAT_32ARGB, NULL, &bitmap) != 0) return NULL;
     if (GdipBitmapLockBits(bitmap, &rect, LOCK_WRITE, FORMAT_32ARGB, &data) != 0) { GdipDisposeImage(bitmap); return NULL; }
     BOOL ok = grab(sx, sy, w, h, data.scan0, data.stride / 4);
     GdipBitmapUnlockBits(bitmap, &data);
