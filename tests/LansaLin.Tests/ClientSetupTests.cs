@@ -1,0 +1,174 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace LansaLin.Tests
+{
+    /// <summary>
+    /// Runs only where the payload can hold a client (the client builds as LansaLin.exe) and, under
+    /// Mono, where the Windows stand-in is configured (MONO_CONFIG) for SHChangeNotify.
+    /// </summary>
+    sealed class SetupFactAttribute : FactAttribute
+    {
+        public SetupFactAttribute()
+        {
+            if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LansaLin.exe")))
+                Skip = "the client does not build as LansaLin.exe yet";
+            else if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_CONFIG") == null)
+                Skip = "MONO_CONFIG does not name the Windows stand-in (stubs/win32)";
+        }
+    }
+
+    /// <summary>The setup program run as a user would, with HOME pointed at a new folder.</summary>
+    public sealed class ClientSetupTests : IDisposable
+    {
+        readonly string home = Path.Combine(Path.GetTempPath(), "lansalin-setup-" + Guid.NewGuid().ToString("N"));
+        static readonly string Setup = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ClientSetup.exe");
+        string Root => Path.Combine(home, ".local", "share", "Programs", "LansaLin");
+        string Shortcut => Path.Combine(home, "Desktop", "LansaLin.url");
+
+        public ClientSetupTests()
+        {
+            Directory.CreateDirectory(Path.Combine(home, "tmp"));
+        }
+
+        public void Dispose()
+        {
+            foreach (var pid in Processes(home)) try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
+            Directory.Delete(home, true);
+        }
+
+        Process Start(string exe, params string[] args)
+        {
+            var start = new ProcessStartInfo(exe, string.Join(" ", args.Select(arg => "\"" + arg + "\""))) { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["TMPDIR"] = Path.Combine(home, "tmp");
+            start.EnvironmentVariables.Remove("XDG_DATA_HOME");
+            return Process.Start(start);
+        }
+
+        int Run(string exe, params string[] args)
+        {
+            using (var process = Start(exe, args))
+            {
+                Assert.True(process.WaitForExit(60000), exe + " did not end");
+                return process.ExitCode;
+            }
+        }
+
+        /// <summary>Ids of the processes whose command line names the path (Linux /proc).</summary>
+        static int[] Processes(string path)
+        {
+            return Directory.GetDirectories("/proc").Select(Path.GetFileName).Where(name => name.All(char.IsDigit))
+                .Where(name => { try { return File.ReadAllText("/proc/" + name + "/cmdline").Contains(path); } catch (IOException) { return false; } })
+                .Select(int.Parse).ToArray();
+        }
+
+        /// <summary>A registry value as Mono keeps it under $HOME/.mono/registry (lower-cased key names).</summary>
+        string Registry(string key)
+        {
+            var file = Path.Combine(home, ".mono", "registry", "CurrentUser", key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+            return File.Exists(file) ? System.Net.WebUtility.HtmlDecode(File.ReadAllText(file)) : null;
+        }
+
+        const string Command = @"Software\Classes\lansalinv1\shell\open\command";
+        const string Uninstall = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\LansaLinClient";
+
+        void AssertInstalled(bool teacher)
+        {
+            foreach (var file in new[] { "LansaLin.exe", "LansaLin.exe.config", "LansaLin-Uninstall.exe", "LansaLin-installed-files.txt" })
+                Assert.True(File.Exists(Path.Combine(Root, file)), file);
+            Assert.Equal(teacher, File.Exists(Path.Combine(Root, "ffmpeg", "ffmpeg.exe")));
+            Assert.Contains("\"" + Path.Combine(Root, "LansaLin.exe") + "\" \"%1\"", Registry(Command));
+            Assert.Contains(">" + Root + "<", Registry(Uninstall));
+            Assert.True(File.Exists(Shortcut));
+        }
+
+        void AssertRemovedKeepingSettings()
+        {
+            Assert.False(File.Exists(Path.Combine(Root, "LansaLin.exe")));
+            Assert.False(File.Exists(Path.Combine(Root, "LansaLin-Uninstall.exe")));
+            Assert.Null(Registry(Command));
+            Assert.Null(Registry(Uninstall));
+            Assert.False(File.Exists(Shortcut));
+            Assert.True(File.Exists(Path.Combine(Root, "LansaLin.ini")));
+        }
+
+        void InstallStudentWithSettings()
+        {
+            Assert.Equal(0, Run(Setup, "/student", "/quiet"));
+            File.WriteAllText(Path.Combine(Root, "LansaLin.ini"), "[user]");
+        }
+
+        [SetupFact]
+        public void QuietStudentInstall_PlacesClientUrlKeysAndShortcut()
+        {
+            Assert.Equal(0, Run(Setup, "/student", "/quiet"));
+            AssertInstalled(teacher: false);
+        }
+
+        [SetupFact]
+        public void InteractiveInstall_ChoosingTeacher_PlacesEncoder()
+        {
+            using (var setup = Start(Setup))
+            {
+                // The role dialog: the teacher option, then the install button; then the done box.
+                Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin ",
+                    "sleep", "1", "mousemove", "--window", "%1", "40", "64", "click", "1",
+                    "sleep", "0.3", "mousemove", "--window", "%1", "216", "118", "click", "1"));
+                Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
+                    "sleep", "1", "windowfocus", "--sync", "%1", "key", "Return"));
+                Assert.True(setup.WaitForExit(60000));
+                Assert.Equal(0, setup.ExitCode);
+            }
+            AssertInstalled(teacher: true);
+        }
+
+        [SetupFact]
+        public void Update_WithTheInstalledVersion_ReplacesFilesAndRestartsClient()
+        {
+            InstallStudentWithSettings();
+            var config = Path.Combine(Root, "LansaLin.exe.config");
+            File.WriteAllText(config, "changed");
+            var version = FileVersionInfo.GetVersionInfo(Path.Combine(Root, "LansaLin.exe")).FileVersion;
+            Assert.Equal(0, Run(Setup, "/update=" + version, "/quiet"));
+            Assert.NotEqual("changed", File.ReadAllText(config));
+            Assert.NotEmpty(Processes(Path.Combine(Root, "LansaLin.exe")));
+        }
+
+        [SetupFact]
+        public void Update_WithAnotherVersionOrAnExtraArgument_IsRefusedAndTouchesNothing()
+        {
+            InstallStudentWithSettings();
+            var config = Path.Combine(Root, "LansaLin.exe.config");
+            File.WriteAllText(config, "changed");
+            var version = Version.Parse(FileVersionInfo.GetVersionInfo(Path.Combine(Root, "LansaLin.exe")).FileVersion);
+            Assert.Equal(1, Run(Setup, "/update=" + new Version(version.Major, version.Minor, version.Build + 1), "/quiet"));
+            Assert.Equal(1, Run(Setup, "/update=" + version, "/quiet", "/teacher"));
+            Assert.Equal("changed", File.ReadAllText(config));
+            Assert.False(File.Exists(Path.Combine(Root, "ffmpeg", "ffmpeg.exe")));
+            Assert.Empty(Processes(Path.Combine(Root, "LansaLin.exe")));
+        }
+
+        [SetupFact]
+        public void InstalledUninstaller_Quiet_RemovesFilesAndKeysKeepsSettings()
+        {
+            InstallStudentWithSettings();
+            Assert.Equal(0, Run(Path.Combine(Root, "LansaLin-Uninstall.exe"), "/quiet"));
+            // The installed uninstaller returns at once; its copy in the temp folder does the removal.
+            for (var wait = 0; wait < 600 && Processes(Path.Combine(home, "tmp")).Length != 0; wait++)
+                System.Threading.Thread.Sleep(100);
+            AssertRemovedKeepingSettings();
+        }
+
+        [SetupFact]
+        public void Remove_OfTheInstallRoot_RemovesFilesAndKeysKeepsSettings()
+        {
+            InstallStudentWithSettings();
+            Assert.Equal(0, Run(Setup, "/remove", Root, "0", "/quiet"));
+            AssertRemovedKeepingSettings();
+        }
+    }
+}
