@@ -6,18 +6,13 @@ using Xunit;
 
 namespace LansaLin.Tests
 {
-    /// <summary>
-    /// Runs only where the payload can hold a client (the client builds as LansaLin.exe) and, under
-    /// Mono, where the Windows stand-in is configured (MONO_CONFIG) for SHChangeNotify.
-    /// </summary>
+    /// <summary>Runs only where the payload can hold a client: the client builds as LansaLin.exe.</summary>
     sealed class SetupFactAttribute : FactAttribute
     {
         public SetupFactAttribute()
         {
             if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LansaLin.exe")))
                 Skip = "the client does not build as LansaLin.exe yet";
-            else if (Type.GetType("Mono.Runtime") != null && Environment.GetEnvironmentVariable("MONO_CONFIG") == null)
-                Skip = "MONO_CONFIG does not name the Windows stand-in (stubs/win32)";
         }
     }
 
