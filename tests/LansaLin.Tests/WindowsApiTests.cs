@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using LansaLin;
@@ -34,6 +35,24 @@ namespace LansaLin.Tests
                 Application.ThreadException -= record;
             }
             Assert.Null(fault);
+        }
+
+        [Fact]
+        public void IniFileReadsBackWhatItWrote()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");
+            try
+            {
+                var ini = new IniFile(path);
+                ini.WriteString("Chat", "FontSize", "12");
+                ini.WriteString("Chat", "Nick", "김 선생");
+                Assert.Equal(12, ini.GetInt("Chat", "FontSize", 0));
+                Assert.Equal("김 선생", ini.GetKeyValuesInSection("Chat")["Nick"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
