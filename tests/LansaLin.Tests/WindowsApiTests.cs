@@ -12,7 +12,7 @@ namespace LansaLin.Tests
     public class WindowsApiTests
     {
         [Fact]
-        public void ChatInputOnResizableFormCreatesItsHandles()
+        public void ChatInputOnResizableFormCreatesItsHandlesAndLeftEdgeResizes()
         {
             // A native call that fails inside a window procedure reaches Application.ThreadException.
             Exception fault = null;
@@ -28,6 +28,9 @@ namespace LansaLin.Tests
                     form.Show();
                     Application.DoEvents();
                     Assert.True(input.IsHandleCreated);
+                    // The edge band scales by Control.DeviceDpi, which Mono has through the stand-in's rewrite.
+                    Point edge = form.PointToScreen(new Point(2, form.ClientSize.Height / 2));
+                    Assert.Equal(10, StudioWindowResize.HitTest(form, edge));
                 }
             }
             finally
