@@ -639,16 +639,6 @@ namespace LansaLin
             return message;
         }
 
-        private static string GetAvatarText(string userName)
-        {
-            if (string.IsNullOrEmpty(userName))
-            {
-                return "•";
-            }
-
-            char first = userName[0];
-            return char.IsLetterOrDigit(first) ? first.ToString() : "•";
-        }
         public static string RidOfTags(string message)
         {
             return message;
