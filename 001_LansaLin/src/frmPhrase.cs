@@ -16,7 +16,7 @@ namespace LansaLin
 
         internal frmPhrase()
         {
-            Text = Resource.String("quick_answer");
+            Text = "자주 쓰는 문구";
             ShowIcon = ShowInTaskbar = MinimizeBox = MaximizeBox = false;
             StartPosition = FormStartPosition.CenterParent;
             ClientSize = new Size(520, 380);
