@@ -16,13 +16,7 @@ namespace AntdUI
         /// <summary>Renders SVG text scaled to a width x height bitmap.</summary>
         public static Bitmap SvgToBmp(string svg, int width, int height)
         {
-            SvgDocument document = SvgDocument.FromSvg<SvgDocument>(svg);
-            Bitmap bitmap = new Bitmap(width, height);
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-            {
-                document.Draw(graphics, new SizeF(width, height));
-            }
-            return bitmap;
+            return SvgDocument.FromSvg<SvgDocument>(svg).Draw(width, height);
         }
     }
 }
