@@ -486,7 +486,7 @@ namespace LansaLin
                 if (ClientVar.myClient == null || !ClientVar.myClient.AmICaster) return;
                 ExecuteStudioAction(() =>
                 {
-                    SetAuioOnAir(!myAudioOnAir);
+                    myAudioOnAir = !myAudioOnAir;
                     UpdateStudentMicrophoneControls();
                 }, false);
             };
