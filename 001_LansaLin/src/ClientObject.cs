@@ -137,7 +137,7 @@ namespace LansaLin
         {
             if (create)
             {
-                myVideoAudioIn = new VideoAudioIn(avpIn);
+                myVideoAudioIn = new VideoAudioIn(ClientVar.myClient as UIClient, avpIn);
                 SetAudioSource(null);
             }
             else

@@ -701,7 +701,7 @@ namespace LansaLin
             else if (action == 1)
                 UserKickOut();
             else if (action == 2)
-                client.SendCommand(client.GetUserMuted(key) ? CHAT_COMMAND.UNMUTE : CHAT_COMMAND.MUTE, target);
+                client.SendCommand(client.GetUserMuted(key) ? CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_ON : CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_OFF, target);
             else
                 cbChatBox.ToggleWhisperChat(client.GetUserLoginId(key));
             lvExUsers.Invalidate();
