@@ -22,6 +22,8 @@ namespace LansaLin
             combo.DropDownItems.Add(new ToolStripSeparator());
             combo.DropDownItems.Add(TaskBarWindows.GetScreenItem(
                     Resource.String("whiteboard_screen_sharing"), LansaLinRes.icon_whiteboard, "_blank", evnt));
+            combo.DropDownItems.Add(TaskBarWindows.GetScreenItem(
+                    Resource.String("image_screen_sharing"), null, "_image", evnt));
         }
 
         public void tsbWindowsItem_Click(object sender, EventArgs e)
