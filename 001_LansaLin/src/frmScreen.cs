@@ -178,6 +178,9 @@ namespace LansaLin
         {
             if (target != null) ClearBoard();
             target = st;
+            Image shownBefore = view.Image;
+            view.Image = null;
+            if (shownBefore != null) shownBefore.Dispose();
             Rectangle work = System.Windows.Forms.Screen.FromControl(main).WorkingArea;
             Size chrome = new Size(FrameEdge * 2, TitleHeight + FrameEdge * 2);
             placing = true;

@@ -221,6 +221,13 @@ namespace LansaLin.Screen
         private void SingleImageReceived(int w, int h, byte[] bytes)
         {
             PortBitmap bmp = PortBitmap.FromStream(w, h, bytes);
+            // As for a single colour, the tiles of an earlier screen are dropped so the end
+            // marker that follows does not decode them over this image.
+            myFirstChanged = true;
+            myFirstSize = Size.Empty;
+            mySecondSize = Size.Empty;
+            myFirst.Clear();
+            mySecond.Clear();
             UpdateBitmap(bmp);
         }
         private void BitmapEndReceived()
