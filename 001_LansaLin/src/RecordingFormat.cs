@@ -96,7 +96,7 @@ namespace LansaLin
         {
             writer.Write(FooterMagic);
             writer.Write(dataStart);
-            writer.Write(writer.BaseStream.Position + 16);
+            writer.Write(writer.BaseStream.Position + 8);
         }
 
         static byte[] ReadExactly(BinaryReader reader, int count)
