@@ -15,6 +15,7 @@ namespace LansaLin.ClientSession
         readonly MemoryStream myData = new MemoryStream();
         readonly object myLock = new object();
         bool myFinished;
+        bool myNoRanges;
         WebResponse myResponse;
 
         public UrlDownload(Uri url)
@@ -68,7 +69,7 @@ namespace LansaLin.ClientSession
         {
             bool ahead;
             lock (myLock) ahead = position + count > myData.Length && !myFinished;
-            if (ahead)
+            if (ahead && !myNoRanges)
             {
                 int ranged = ReadRange(position, buffer, offset, count);
                 if (ranged >= 0) return ranged;
@@ -91,7 +92,11 @@ namespace LansaLin.ClientSession
             {
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {
-                    if (response.StatusCode != HttpStatusCode.PartialContent) return -1;
+                    if (response.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        myNoRanges = true;
+                        return -1;
+                    }
                     using (var stream = response.GetResponseStream())
                     {
                         int total = 0, read;
