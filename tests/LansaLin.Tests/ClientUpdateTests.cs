@@ -46,7 +46,7 @@ namespace LansaLin.Tests
             Publish("3.0.5", installer, Sha256(installer));
             var boxes = CheckNowOnMainWindow(out bool exited);
             Assert.Contains(boxes, text => text.Contains("3.0.5"));
-            Assert.True(exited);
+            Assert.True(exited, string.Join(" | ", boxes));
             string started = Path.Combine(work, "started.txt");
             Assert.True(WaitFor(() => File.Exists(started)));
             Assert.Equal("/update=3.0.5", File.ReadAllText(started).Trim());
@@ -83,7 +83,7 @@ namespace LansaLin.Tests
 
         /// <summary>
         /// Opens the main window as Program does, calls the update check as its menu item does,
-        /// answers every message box with Yes and returns their texts.
+        /// answers every message box with its first button (OK or Yes) and returns their texts.
         /// </summary>
         List<string> CheckNowOnMainWindow(out bool exited)
         {
@@ -99,13 +99,13 @@ namespace LansaLin.Tests
                     foreach (var box in Application.OpenForms.OfType<frmMsgbox>().ToList())
                     {
                         boxes.Add(string.Join("\n", box.Controls.Find("lblMsg", true).Select(c => c.Text)));
-                        box.DialogResult = DialogResult.Yes;
+                        ((Button)box.Controls.Find("btnOk", true)[0]).PerformClick();
                     }
                 };
                 answer.Start();
                 main.Shown += delegate
                 {
-                    ClientUpdates.CheckNow(main);
+                    try { ClientUpdates.CheckNow(main); } catch (Exception e) { boxes.Add("EXC " + e); }
                     left = main.IsDisposed || !Application.OpenForms.OfType<frmMain>().Any();
                     if (!left) main.Close();
                 };
@@ -150,7 +150,7 @@ namespace LansaLin.Tests
         {
             string key = Path.Combine(work, "key.pem"), cert = Path.Combine(work, "cert.pem"), pfx = Path.Combine(work, "cert.pfx");
             Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj /CN=127.0.0.1 -keyout " + key + " -out " + cert);
-            Run("openssl", "pkcs12 -export -passout pass:test -inkey " + key + " -in " + cert + " -out " + pfx);
+            Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test -inkey " + key + " -in " + cert + " -out " + pfx);
             return new X509Certificate2(pfx, "test");
         }
 
