@@ -111,10 +111,10 @@ namespace LansaLin.Tests
             {
                 // The role dialog: the teacher option, then the install button; then the done box.
                 Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin ",
-                    "sleep", "1", "mousemove", "--window", "%1", "40", "64", "click", "1",
-                    "sleep", "0.3", "mousemove", "--window", "%1", "216", "118", "click", "1"));
+                    "sleep", "2", "mousemove", "--window", "%1", "40", "64", "click", "1",
+                    "sleep", "1", "mousemove", "--window", "%1", "216", "118", "click", "1"));
                 Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
-                    "sleep", "1", "windowfocus", "--sync", "%1", "key", "Return"));
+                    "sleep", "2", "windowfocus", "--sync", "%1", "key", "Return"));
                 Assert.True(setup.WaitForExit(60000));
                 Assert.Equal(0, setup.ExitCode);
             }
