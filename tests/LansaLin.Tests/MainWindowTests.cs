@@ -435,6 +435,8 @@ namespace LansaLin.Tests
                     }
                 }
                 Assert.True(thread.Join(15000));
+                if (Directory.Exists(Path.GetDirectoryName(Config.FilePath)))
+                    Directory.Delete(Path.GetDirectoryName(Config.FilePath), true);
                 Config.FilePath = savedSettings;
                 Config.Load();
                 Config.IsTeacher = Config.IsSubTeacher = Config.UserClosing = false;
