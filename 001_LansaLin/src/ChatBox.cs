@@ -1145,7 +1145,8 @@ internal class ChatBox : UserControl
         // The quote is prefixed before teacher formatting, so the reply header sits inside the
         // font markup.
         msg = this.ComposeChatReply(msg);
-        if (Config.IsTeacher || Config.IsSubTeacher)
+        // Like the quote header, the teacher's font markup leaves "//" commands (//bitmap) as typed.
+        if ((Config.IsTeacher || Config.IsSubTeacher) && !msg.StartsWith("//", StringComparison.Ordinal))
         {
             msg = this.FormatOutgoingChatMessage(msg);
         }
