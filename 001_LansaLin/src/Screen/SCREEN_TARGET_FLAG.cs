@@ -1,13 +1,14 @@
 namespace LansaLin.Screen
 {
     /// <summary>
-    /// What the teacher shares. A chosen external window is captured as WINDOW_ONLY (its client
-    /// area, value 0) or WINDOW_AREA (its place on the screen).
+    /// What the teacher shares. A chosen external window is captured from its own surface as
+    /// WINDOW_AREA (value 0, which the source preview also copies from the window) or from its
+    /// place on the screen as WINDOW_ONLY (Grabber.thread4bitmap).
     /// </summary>
     internal enum SCREEN_TARGET_FLAG
     {
-        WINDOW_ONLY = 0,
-        WINDOW_AREA = 1,
+        WINDOW_AREA = 0,
+        WINDOW_ONLY = 1,
         SCREEN_AREA = 2,
         SINGLE_COLOR = 3,
         SINGLE_IMAGE = 4,
