@@ -192,8 +192,12 @@ namespace LansaLin
                     item.Enabled = !IsWindowTarget;
             if (IsWindowTarget)
             {
-                Size size = new Size(strip.PreferredSize.Width + 8, TitleHeight);
-                Bounds = new Rectangle(work.Left + (work.Width - size.Width) / 2, work.Top, size.Width, size.Height);
+                // Laid out across the working area first, the strip then gets the width its items take.
+                Bounds = new Rectangle(work.Left, work.Top, work.Width, TitleHeight);
+                strip.PerformLayout();
+                int width = strip.Padding.Right + 8;
+                foreach (ToolStripItem item in strip.Items) width = Math.Max(width, item.Bounds.Right + item.Margin.Right + strip.Padding.Right + 8);
+                Bounds = new Rectangle(work.Left + (work.Width - width) / 2, work.Top, width, TitleHeight);
             }
             else if (st.flag == SCREEN_TARGET_FLAG.SCREEN_AREA)
             {
