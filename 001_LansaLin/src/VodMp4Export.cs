@@ -81,6 +81,8 @@ namespace LansaLin
         /// </summary>
         internal static string Export(string source, string targetFolder, CancellationToken token, Action<int, string> progress)
         {
+            // The chosen folder (My Videos by default) may not exist yet.
+            Directory.CreateDirectory(targetFolder);
             string name = Path.GetFileNameWithoutExtension(source), target = Path.Combine(targetFolder, name + ".mp4");
             for (int n = 2; File.Exists(target); n++) target = Path.Combine(targetFolder, name + " (" + n + ").mp4");
             string wave = Path.GetTempFileName();
