@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using LumiSoft.Media.Wave;
 using LansaLin.Client;
 
@@ -15,6 +16,7 @@ namespace LansaLin
     {
         readonly UIClient myClient;
         readonly AVPanel myPanel;
+        readonly SynchronizationContext myWindowThread = SynchronizationContext.Current;
         readonly Queue<byte[]> myLoopback = new Queue<byte[]>();
         WavInDevice[] myDevices = new WavInDevice[0];
         WaveIn myMicrophone;
@@ -188,20 +190,17 @@ namespace LansaLin
             }
         }
 
+        /// <summary>
+        /// The level that UIClient.EnqueueAudio reports (0 for silence it holds back) goes to the
+        /// tile on the window's thread; the tile need not be on screen.
+        /// </summary>
         void Send(byte[] buffer)
         {
-            byte[] audio = AudioGain.ScalePcm16(buffer, AudioGain.TransmitPercent);
-            int peak = 0;
-            for (int i = 0; i + 1 < audio.Length; i += 2)
+            int level = myClient == null ? 0 : myClient.EnqueueAudio(AudioGain.ScalePcm16(buffer, AudioGain.TransmitPercent));
+            if (myPanel != null && myWindowThread != null)
             {
-                peak = Math.Max(peak, Math.Abs((int)(short)(audio[i] | (audio[i + 1] << 8))));
+                myWindowThread.Post(delegate { if (myOnAir) myPanel.OutLevel = level; }, null);
             }
-            AVPanel panel = myPanel;
-            if (panel != null && panel.IsHandleCreated)
-            {
-                panel.BeginInvoke((Action)delegate { if (myOnAir) panel.OutLevel = peak * 100 / 32768; });
-            }
-            myClient?.EnqueueAudio(audio);
         }
 
         public void Dispose()

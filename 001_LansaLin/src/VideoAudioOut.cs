@@ -130,7 +130,9 @@ namespace LansaLin
             myPanel.VolumeChangedEvent = VolumeChangedEvent;
             myPanel.MuteChagedEvent += MuteChagedEvent;
 
-            // Syncs the play state, then applies the saved volume, which defaults to "50".
+            // A new caster's tile starts playing; then the play state is synced and the saved
+            // volume, which defaults to "50", applied.
+            myPanel.OnPlay = true;
             PlayChangedEvent(myPanel.OnPlay);
             string value = Config.Get("volume", "50");
             myPanel.Volume = int.Parse(value);

@@ -39,7 +39,7 @@ namespace LansaLin.Tests
         }
 
         /// <summary>Root login, then the lecture login with the credential it gave.</summary>
-        private static UIClient Join(StandInServer server, string id, string nickName, USER_LEVEL_CODE level)
+        internal static UIClient Join(StandInServer server, string id, string nickName, USER_LEVEL_CODE level)
         {
             RootClient4ClientUser.ConnectionStruct conn;
             using (var root = new RootClient4ClientUser(new IPEndPoint(IPAddress.Loopback, server.RootPort)))
