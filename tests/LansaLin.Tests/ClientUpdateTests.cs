@@ -89,32 +89,38 @@ namespace LansaLin.Tests
         {
             var boxes = new List<string>();
             bool left = false;
+            Exception failure = null;
             var thread = new Thread(() =>
             {
-                Config.Set("UpdateFeedUrl", "https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/feed.json");
-                var main = new frmMain(new string[0]);
-                var answer = new System.Windows.Forms.Timer { Interval = 100 };
-                answer.Tick += delegate
+                try
                 {
-                    foreach (var box in Application.OpenForms.OfType<frmMsgbox>().ToList())
+                    Config.Set("UpdateFeedUrl", "https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/feed.json");
+                    var main = new frmMain(new string[0]);
+                    var answer = new System.Windows.Forms.Timer { Interval = 100 };
+                    answer.Tick += delegate
                     {
-                        boxes.Add(string.Join("\n", box.Controls.Find("lblMsg", true).Select(c => c.Text)));
-                        ((Button)box.Controls.Find("btnOk", true)[0]).PerformClick();
-                    }
-                };
-                answer.Start();
-                main.Shown += delegate
-                {
-                    try { ClientUpdates.CheckNow(main); } catch (Exception e) { boxes.Add("EXC " + e); }
-                    left = main.IsDisposed || !Application.OpenForms.OfType<frmMain>().Any();
-                    if (!left) main.Close();
-                };
-                Application.Run(main);
-                answer.Dispose();
+                        foreach (var box in Application.OpenForms.OfType<frmMsgbox>().ToList())
+                        {
+                            boxes.Add(string.Join("\n", box.Controls.Find("lblMsg", true).Select(c => c.Text)));
+                            ((Button)box.Controls.Find("btnOk", true)[0]).PerformClick();
+                        }
+                    };
+                    answer.Start();
+                    main.Shown += delegate
+                    {
+                        try { ClientUpdates.CheckNow(main); } catch (Exception e) { boxes.Add("EXC " + e); }
+                        left = main.IsDisposed || !Application.OpenForms.OfType<frmMain>().Any();
+                        if (!left) main.Close();
+                    };
+                    Application.Run(main);
+                    answer.Dispose();
+                }
+                catch (Exception e) { failure = e; }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             Assert.True(thread.Join(60000));
+            Assert.Null(failure);
             exited = left;
             return boxes;
         }
