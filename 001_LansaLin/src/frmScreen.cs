@@ -29,7 +29,7 @@ namespace LansaLin
         private CaptureFrameSurface surface;
         private PictureBox view;
         private ToolStrip strip;
-        private ToolStripButton transmitButton, microphoneButton;
+        private ToolStripButton transmitButton, microphoneButton, recordButton;
         private WhiteBoard board;
         private WhiteboardOverlay overlay;
         private ScreenTargetStruct target;
@@ -143,6 +143,9 @@ namespace LansaLin
             transmitButton = AddTool("tsbScreenSelect", Resource.String("start_screen_sharing"), StudioPalette.Text,
                 delegate { main.myScreenOnAir = !main.myScreenOnAir; });
             microphoneButton = AddTool("captureMicrophoneOff", "마이크", StudioPalette.Text, delegate { main.ToggleStudioMicrophone(); });
+            // The record button that ScreenToolbarIcons and ScreenToolbarRenderer draw: it asks the
+            // server to start or stop saving the lecture, as the main window's tsbRecord does.
+            recordButton = AddTool("tsbRecord", "녹화", StudioPalette.Text, delegate { main.RequestRecording(!recordButton.Checked); });
             AddTool("captureClose", Resource.String("quit_screen_sharing"), StudioPalette.Text, delegate { Close(); });
             title.Controls.Add(strip);
             Controls.Add(surface);
@@ -427,6 +430,13 @@ namespace LansaLin
             microphoneButton.Image = ScreenToolbarIcons.Create(on ? "captureMicrophoneOn" : "captureMicrophoneOff", StudioPalette.Text);
             microphoneButton.Checked = on;
             if (old != null) old.Dispose();
+            // Called on every main timer tick, so the record button follows the lecture's state.
+            bool recording = ClientVar.myClient != null && ClientVar.myClient.LectureInfo.RecorderSaving;
+            if (recordButton.Checked != recording)
+            {
+                recordButton.Checked = recording;
+                recordButton.Image = ScreenToolbarIcons.Create("tsbRecord", StudioPalette.Text, recording);
+            }
         }
         #endregion
 
