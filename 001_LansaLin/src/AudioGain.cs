@@ -25,5 +25,20 @@ namespace LansaLin
             }
             return scaled;
         }
+
+        /// <summary>
+        /// Adds the PCM16 samples of source into target, clipped to 16 bits, over the shorter of
+        /// the two.
+        /// </summary>
+        internal static void MixPcm16(byte[] target, byte[] source)
+        {
+            for (int offset = 0; offset + 1 < target.Length && offset + 1 < source.Length; offset += 2)
+            {
+                int value = (short)(target[offset] | (target[offset + 1] << 8)) + (short)(source[offset] | (source[offset + 1] << 8));
+                value = Math.Max(short.MinValue, Math.Min(short.MaxValue, value));
+                target[offset] = (byte)value;
+                target[offset + 1] = (byte)(value >> 8);
+            }
+        }
     }
 }

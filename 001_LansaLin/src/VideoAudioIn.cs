@@ -164,14 +164,7 @@ namespace LansaLin
             }
             if (pcSound != null)
             {
-                // Mixes the PC sound into the microphone, clipped to 16 bits.
-                for (int i = 0; i + 1 < buffer.Length && i + 1 < pcSound.Length; i += 2)
-                {
-                    int value = (short)(buffer[i] | (buffer[i + 1] << 8)) + (short)(pcSound[i] | (pcSound[i + 1] << 8));
-                    value = Math.Max(short.MinValue, Math.Min(short.MaxValue, value));
-                    buffer[i] = (byte)value;
-                    buffer[i + 1] = (byte)(value >> 8);
-                }
+                AudioGain.MixPcm16(buffer, pcSound);
             }
             Send(buffer);
         }

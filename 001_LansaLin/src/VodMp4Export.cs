@@ -179,13 +179,7 @@ namespace LansaLin
             if (position + mixed.Length > output.Length) output.SetLength(position + mixed.Length);
             output.Position = position;
             output.Read(mixed, 0, mixed.Length);
-            for (int i = 0; i < mixed.Length; i += 2)
-            {
-                int value = BitConverter.ToInt16(mixed, i) + BitConverter.ToInt16(pcm, i);
-                value = Math.Max(short.MinValue, Math.Min(short.MaxValue, value));
-                mixed[i] = (byte)value;
-                mixed[i + 1] = (byte)(value >> 8);
-            }
+            AudioGain.MixPcm16(mixed, pcm);
             output.Position = position;
             output.Write(mixed, 0, mixed.Length);
         }
