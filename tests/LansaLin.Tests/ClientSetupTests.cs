@@ -109,10 +109,9 @@ namespace LansaLin.Tests
         {
             using (var setup = Start(Setup))
             {
-                // The role dialog (raised above windows earlier tests may have left on the display):
-                // the teacher option, then the install button; then the done box.
+                // The role dialog: the teacher option, then the install button; then the done box.
                 Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin ",
-                    "sleep", "2", "windowraise", "%1", "mousemove", "--window", "%1", "40", "64", "click", "1",
+                    "sleep", "2", "mousemove", "--window", "%1", "40", "64", "click", "1",
                     "sleep", "1", "mousemove", "--window", "%1", "216", "118", "click", "1"));
                 Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
                     "sleep", "2", "windowfocus", "--sync", "%1", "key", "Return"));
