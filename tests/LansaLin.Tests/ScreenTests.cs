@@ -71,7 +71,8 @@ namespace LansaLin.Tests
             lecture.Student.Click("studioForceReceiverDock");
             Assert.Equal("embedded", lecture.Student.Receiver());
             Assert.Equal(width, lecture.Student.MainWidth());
-            Assert.Equal(lecture.Student.ReceivedSize(), lecture.Student.ScaledOff());
+            var sizes = lecture.Student.ScaledOff();
+            Assert.Equal(sizes.Item1, sizes.Item2);
             Assert.Equal(30, lecture.Student.SetVolume(30));
             Assert.Equal(0, lecture.Student.Click("studentReceiveMute"));
         }
@@ -365,12 +366,16 @@ namespace LansaLin.Tests
             }
 
             /// <summary>Turns fitting off, as the preferences window does; gives the picture's size.</summary>
-            public Size ScaledOff()
+            /// <summary>
+            /// Turns scaling off, then reads the received frame's size and the shown picture's size
+            /// in the same UI turn, so a newer frame cannot arrive between the two.
+            /// </summary>
+            public Tuple<Size, Size> ScaledOff()
             {
                 return Ui(() =>
                 {
                     Screen.SetStdScreenScaledMode(false);
-                    return Find<PictureBox>("screenImage").Size;
+                    return Tuple.Create(Received == null ? Size.Empty : Received.Size, Find<PictureBox>("screenImage").Size);
                 });
             }
 
