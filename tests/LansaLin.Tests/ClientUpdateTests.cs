@@ -114,6 +114,9 @@ namespace LansaLin.Tests
                     };
                     Application.Run(main);
                     answer.Dispose();
+                    // Application.Exit (the update path) leaves the window undisposed under Mono,
+                    // and its X window would stay on the display for later tests.
+                    main.Dispose();
                 }
                 catch (Exception e) { failure = e; }
             });
