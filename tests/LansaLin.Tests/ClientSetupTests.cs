@@ -115,7 +115,13 @@ namespace LansaLin.Tests
                     "sleep", "1", "mousemove", "--window", "%1", "216", "118", "click", "1"));
                 Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
                     "sleep", "2", "windowfocus", "--sync", "%1", "key", "Return"));
-                Assert.True(setup.WaitForExit(60000));
+                // A window left on the display by an earlier test can take the focus back before
+                // the key lands, so the done box is answered again until the setup ends.
+                var watch = Stopwatch.StartNew();
+                while (!setup.WaitForExit(3000) && watch.ElapsedMilliseconds < 60000)
+                    Run("xdotool", "search", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
+                        "windowfocus", "--sync", "%1", "key", "Return");
+                Assert.True(setup.WaitForExit(0));
                 Assert.Equal(0, setup.ExitCode);
             }
             AssertInstalled(teacher: true);
