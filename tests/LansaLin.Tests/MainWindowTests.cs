@@ -53,6 +53,21 @@ namespace LansaLin.Tests
             }
         }
 
+        /// <summary>
+        /// The teacher's chat announces a teacher-level join (ChatView leaves students' joins
+        /// out) in the Messages sentence with the alias, not the resource key.
+        /// </summary>
+        [Fact]
+        public void JoinLineInTeachersChatShowsTheAlias()
+        {
+            using (var server = new StandInServer(0, 0))
+            using (var window = new Window(server, "kim", "Kim", USER_LEVEL_CODE.TEACHER))
+            {
+                window.Until(main => ChatListRows(main).Contains("Kim 님이 입장하셨습니다."));
+                Assert.DoesNotContain("enter_room", window.Ui(main => ChatListRows(main)));
+            }
+        }
+
         [Fact]
         public void EmptyChatLineIsNotSent()
         {
@@ -252,6 +267,12 @@ namespace LansaLin.Tests
                 window.Type("다시 연결됨");
                 Assert.Contains("다시 연결됨", (string)WaitFor(teacher, o => o.type == CHAT_OUTPUT_CODE.CHAT).msg);
             }
+        }
+
+        /// <summary>The bodies of the chat list's rows, one after another.</summary>
+        private static string ChatListRows(frmMain main)
+        {
+            return string.Join("|", Field<IList>(main.cbChatBox.NativeMessages, "rows").Cast<object>().Select(row => (string)row.GetType().GetField("Body", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)));
         }
 
         /// <summary>The stand-in's connection of that login, or null while it has none.</summary>
