@@ -30,6 +30,7 @@ namespace LansaLin.Tests
         {
             lecture.Teacher.SelectSource("_image", MakePicture());
             WaitFor(() => lecture.Student.ShowsPicture(), "the picture on the student's screen");
+            WaitFor(() => lecture.Student.ReceivedSize() == lecture.Teacher.CaptureWindowSize(), "the picture at the capture window's size");
         }
 
         [Fact]
@@ -241,6 +242,12 @@ namespace LansaLin.Tests
                 return parent.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
             }
 
+            /// <summary>The size of the frame window that a picture or whiteboard source is sent at.</summary>
+            public Size CaptureWindowSize()
+            {
+                return Ui(() => View.Size);
+            }
+
             public Size DesktopSize()
             {
                 return Ui(() => System.Windows.Forms.Screen.PrimaryScreen.Bounds.Size);
@@ -365,7 +372,6 @@ namespace LansaLin.Tests
                 return Ui(() => main.Width);
             }
 
-            /// <summary>Turns fitting off, as the preferences window does; gives the picture's size.</summary>
             /// <summary>
             /// Turns scaling off, then reads the received frame's size and the shown picture's size
             /// in the same UI turn, so a newer frame cannot arrive between the two.
