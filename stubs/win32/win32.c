@@ -1,6 +1,7 @@
 /* Stand-in for the Windows system (user32, gdi32, dwmapi, kernel32, shell32) under Mono: the calls LansaLin imports that Mono lacks. */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
+#include <X11/extensions/XRes.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -144,6 +145,89 @@ uintptr_t GetDesktopWindow(void)
     uintptr_t root = d ? DefaultRootWindow(d) : 0;
     x_end(old);
     return root;
+}
+
+/* A property of a window as the X server holds it (XFree it), or NULL. */
+static unsigned char *property(Display *d, uintptr_t hwnd, const char *name, Atom *type, unsigned long *n)
+{
+    unsigned char *value = NULL;
+    unsigned long rest;
+    int format;
+    XGetWindowProperty(d, hwnd, XInternAtom(d, name, False), 0, 1024, False, AnyPropertyType, type, &format, n, &rest, &value);
+    return value;
+}
+
+typedef BOOL (*WindowProc)(uintptr_t hwnd, intptr_t param);
+
+/* The top-level windows are the root's children, told topmost first as on Windows, outside the lock. */
+BOOL EnumWindows(WindowProc proc, intptr_t param)
+{
+    Window root, parent, *children = NULL;
+    unsigned n = 0;
+    XErrorHandler old;
+    Display *d = x_begin(&old);
+    if (d) XQueryTree(d, DefaultRootWindow(d), &root, &parent, &children, &n);
+    x_end(old);
+    for (unsigned i = n; i > 0 && proc(children[i - 1], param); i--) ;
+    if (children) XFree(children);
+    return 1;
+}
+
+static void put_unit(uint16_t *out, int size, int *len, uint32_t unit)
+{
+    if (out && *len >= size - 1) return;
+    if (out) out[*len] = (uint16_t)unit;
+    ++*len;
+}
+
+/* A window's title, _NET_WM_NAME (UTF-8) or else WM_NAME (Latin-1), as UTF-16 in out: at most
+   size - 1 units and a 0. Returns the units written, or with no out the whole title's. */
+static int title(uintptr_t hwnd, uint16_t *out, int size)
+{
+    Atom type = None;
+    unsigned long n = 0;
+    int len = 0;
+    XErrorHandler old;
+    Display *d = x_begin(&old);
+    unsigned char *s = d ? property(d, hwnd, "_NET_WM_NAME", &type, &n) : NULL;
+    if (d && !s) s = property(d, hwnd, "WM_NAME", &type, &n);
+    BOOL utf8 = d && type == XInternAtom(d, "UTF8_STRING", False);
+    x_end(old);
+    for (unsigned long i = 0; s && i < n; i++) {
+        uint32_t c = s[i];
+        int more = utf8 && c >= 0xC0 ? (c >= 0xF0 ? 3 : c >= 0xE0 ? 2 : 1) : 0;
+        if (more) c &= 0x3F >> more;
+        for (; more > 0 && i + 1 < n; more--) c = c << 6 | (s[++i] & 0x3F);
+        if (c >= 0x10000) { put_unit(out, size, &len, 0xD800 + ((c - 0x10000) >> 10)); c = 0xDC00 + (c & 0x3FF); }
+        put_unit(out, size, &len, c);
+    }
+    if (out) out[len] = 0;
+    if (s) XFree(s);
+    return len;
+}
+
+int GetWindowTextLength(uintptr_t hwnd) { return title(hwnd, NULL, 0); }
+int GetWindowText(uintptr_t hwnd, uint16_t *out, int size) { return out && size > 0 ? title(hwnd, out, size) : 0; }
+
+/* The process is the window's _NET_WM_PID, else the one the X server tells for the window's
+   connection (X-Resource; Mono sets no _NET_WM_PID), else 0; no thread is told (0). */
+unsigned GetWindowThreadProcessId(uintptr_t hwnd, unsigned *pid)
+{
+    Atom type;
+    unsigned long n = 0;
+    long count = 0;
+    XResClientIdSpec spec = { hwnd, XRES_CLIENT_ID_PID_MASK };
+    XResClientIdValue *ids = NULL;
+    XErrorHandler old;
+    Display *d = x_begin(&old);
+    unsigned char *value = d ? property(d, hwnd, "_NET_WM_PID", &type, &n) : NULL;
+    if (d && !value) XResQueryClientIds(d, 1, &spec, &count, &ids);
+    x_end(old);
+    pid_t owner = count > 0 ? XResGetClientPid(ids) : 0;
+    if (pid) *pid = value && n ? (unsigned)*(unsigned long *)value : owner > 0 ? (unsigned)owner : 0;
+    if (value) XFree(value);
+    XResClientIdsDestroy(count, ids);
+    return 0;
 }
 
 intptr_t SendMessage(uintptr_t hwnd, unsigned msg, uintptr_t wparam, intptr_t lparam) { return 0; }
