@@ -2,14 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Text;
 using System.Windows.Forms;
 
 namespace LansaLin
 {
     /// <summary>
-    /// The sources a teacher can share as a window: the whole desktop and the main window of every
-    /// other program that shows one. Each item's Tag is the window handle as a decimal number,
-    /// which frmMain.SelectScreenSource parses back.
+    /// The sources a teacher can share as a window: the whole desktop and, sorted by title, every
+    /// visible top-level window with a title that another process owns. Each item's Tag is the
+    /// window handle as a decimal number, which frmMain.SelectScreenSource parses back.
     /// </summary>
     internal static class TaskBarWindows
     {
@@ -17,24 +18,21 @@ namespace LansaLin
         {
             combo.DropDownItems.Add(GetScreenItem("전체 화면", LansaLinRes.icon_remote, HandleTag(Win32Api.GetDesktopWindow()), evnt));
 
-            int self = Process.GetCurrentProcess().Id;
+            uint self = (uint)Process.GetCurrentProcess().Id;
             List<KeyValuePair<string, IntPtr>> windows = new List<KeyValuePair<string, IntPtr>>();
-            foreach (Process process in Process.GetProcesses())
+            Win32Api.EnumWindows((handle, param) =>
             {
-                try
+                uint process;
+                Win32Api.GetWindowThreadProcessId(handle, out process);
+                int length = Win32Api.GetWindowTextLength(handle);
+                if (process != self && length > 0 && Win32Api.IsWindowVisible(handle))
                 {
-                    if (process.Id != self && process.MainWindowHandle != IntPtr.Zero && process.MainWindowTitle.Length > 0)
-                        windows.Add(new KeyValuePair<string, IntPtr>(process.MainWindowTitle, process.MainWindowHandle));
+                    StringBuilder title = new StringBuilder(length + 1);
+                    Win32Api.GetWindowText(handle, title, title.Capacity);
+                    windows.Add(new KeyValuePair<string, IntPtr>(title.ToString(), handle));
                 }
-                catch
-                {
-                    // A process that ends or denies access while listed is left out.
-                }
-                finally
-                {
-                    process.Dispose();
-                }
-            }
+                return true;
+            }, IntPtr.Zero);
             windows.Sort((a, b) => string.Compare(a.Key, b.Key, StringComparison.CurrentCulture));
             foreach (KeyValuePair<string, IntPtr> window in windows)
                 combo.DropDownItems.Add(GetScreenItem(window.Key, null, HandleTag(window.Value), evnt));
