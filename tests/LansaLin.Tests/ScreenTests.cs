@@ -44,6 +44,25 @@ namespace LansaLin.Tests
         }
 
         [Fact]
+        public void ProgramWindowPickedFromTheMenuReachesStudentScreen()
+        {
+            Process viewer = Process.Start(new ProcessStartInfo("ffplay",
+                "-loglevel quiet -an -noborder -left 0 -top 0 -window_title LansaLinPicture " + MakePicture()) { UseShellExecute = false });
+            try
+            {
+                string tag = null;
+                WaitFor(() => (tag = lecture.Teacher.SourceTag("LansaLinPicture")) != null, "the window in the source menu");
+                lecture.Teacher.SelectSource(tag, null);
+                WaitFor(() => lecture.Student.ShowsPicture(), "the window's picture on the student's screen");
+            }
+            finally
+            {
+                viewer.Kill();
+                viewer.Dispose();
+            }
+        }
+
+        [Fact]
         public void WhiteboardStrokeTextUndoAndClearReachStudent()
         {
             lecture.Teacher.SelectSource("_blank", null);
@@ -233,6 +252,19 @@ namespace LansaLin.Tests
                     }
                     main.tsbWindowsItem_Click(new ToolStripMenuItem(tag) { Tag = tag }, EventArgs.Empty);
                     return 0;
+                });
+            }
+
+            /// <summary>The tag of the screen source menu's item with the text, as its opening fills it; null when not listed.</summary>
+            public string SourceTag(string text)
+            {
+                return Ui(() =>
+                {
+                    typeof(frmMain).GetMethod("tsbScreenSelect_DropDownOpening", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(main, new object[] { null, EventArgs.Empty });
+                    ToolStripSplitButton menu = (ToolStripSplitButton)typeof(frmMain)
+                        .GetField("tsbScreenSelect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+                    return menu.DropDownItems.Cast<ToolStripItem>().Where(item => item.Text == text).Select(item => (string)item.Tag).FirstOrDefault();
                 });
             }
 
