@@ -22,10 +22,12 @@ namespace LansaLin
             List<KeyValuePair<string, IntPtr>> windows = new List<KeyValuePair<string, IntPtr>>();
             Win32Api.EnumWindows((handle, param) =>
             {
-                uint process;
-                Win32Api.GetWindowThreadProcessId(handle, out process);
-                int length = Win32Api.GetWindowTextLength(handle);
-                if (process != self && length > 0 && Win32Api.IsWindowVisible(handle))
+                // The owner is asked only of visible windows with a title, the few that can be listed.
+                int length = Win32Api.IsWindowVisible(handle) ? Win32Api.GetWindowTextLength(handle) : 0;
+                uint process = self;
+                if (length > 0)
+                    Win32Api.GetWindowThreadProcessId(handle, out process);
+                if (process != self)
                 {
                     StringBuilder title = new StringBuilder(length + 1);
                     Win32Api.GetWindowText(handle, title, title.Capacity);
