@@ -740,7 +740,7 @@ namespace LansaLin.Client
 				}
 				// The level is scaled so half of full scale reads as 100: a sample of 16384 gives
 				// 100, and 8192 gives 49.
-				Int32 perOf = Math.Min(100, (Math.Abs(v16) * 100 * 2) / Int16.MaxValue);
+				Int32 perOf = Math.Min(100, (Math.Abs((Int32)v16) * 100 * 2) / Int16.MaxValue);
 				perOfVol = Math.Max(perOf, perOfVol);
 			}
 			Boolean EnqueueAudio = false;
