@@ -549,6 +549,7 @@ namespace LansaLin.Client
 				str + DateTime.Now.ToString("\nHH:mm:ss\nfff"), myFont4Fake, Brushes.White, 0, 3.0f
 			);
 			Utils.SafeDispose(ref g);
+			b.Dispose();
 			return bmp;
 		}
 
