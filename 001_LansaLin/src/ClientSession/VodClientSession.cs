@@ -66,7 +66,7 @@ namespace LansaLin.ClientSession
 		}
 		public override bool VodPlayPause
 		{
-			get { return (false == myPlayBackTimeStopWatch.IsRunning); }
+			get { return (null == myPlayBackTimeStopWatch || false == myPlayBackTimeStopWatch.IsRunning); }
 			// Pause stops the stopwatch, so the elapsed play time freezes. This would throw if
 			// called before the playback thread creates the stopwatch.
 			set { if (value) { myPlayBackTimeStopWatch.Stop(); } else { myPlayBackTimeStopWatch.Start(); } }
@@ -157,7 +157,9 @@ namespace LansaLin.ClientSession
 		{
 			myPlayBackTimeOffset = offset;
 			myPlayBackTime = offset;
-			myPlayBackTimeStopWatch = Stopwatch.StartNew();
+			bool running = myPlayBackTimeStopWatch.IsRunning;
+			myPlayBackTimeStopWatch.Reset();
+			if (running) { myPlayBackTimeStopWatch.Start(); }
 		}
 
 		public static string GetVODPath()
