@@ -343,6 +343,7 @@ namespace LansaLin.ClientSession
                     {
                         ClientUserStruct user = kvp.Value;
                         user.Connected4Vod = lsp.VodUserConnectedArray[vpci];
+                        myClient.ClientRecv_VodUserInfo(user.UserKey, user.UserAlias, user.UserLevel, user.LoginTime, user.connected);
                         ++vpci;
                     }
                     break;
