@@ -201,13 +201,13 @@ namespace LansaLin
                     case LANSALIN_ERROR_CODE.AUDIO_DEVICE_LOST:
                         return "Audio device is removed";
                     case LANSALIN_ERROR_CODE.NUM_GEN_FULL:
-                        return "";
+                        break;
                     case LANSALIN_ERROR_CODE.NOT_VOD_FILE:
-                        return "";
+                        break;
                     case LANSALIN_ERROR_CODE.VOD_OLD_VERSION:
-                        return "";
+                        break;
                     case LANSALIN_ERROR_CODE.NOT_FOUND_VOD_FILE:
-                        return "";
+                        break;
                     case LANSALIN_ERROR_CODE.CHAT_ENABLED:
                         return "The chat function is enabled";
                     case LANSALIN_ERROR_CODE.TEACHER_INVAILD_USER:
