@@ -407,9 +407,9 @@ namespace LansaLin
                 DividerColor = StudioPalette.TitleBarDivider
             };
             form.TextChanged += (sender, e) => header.Text = form.Text;
-            // The header is brought to the front so that it docks first and sits above other
+            // The header is sent to the back so that it docks first and sits above other
             // top-docked controls.
-            form.Controls.Add(header); header.BringToFront();
+            form.Controls.Add(header); header.SendToBack();
             if (form is frmMsgbox) {
                 form.Controls.SetChildIndex(form.Controls["panel1"], 0);
             }
