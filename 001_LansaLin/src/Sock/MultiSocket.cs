@@ -784,7 +784,7 @@ namespace LansaLin.Sock
         }
 
         /// <summary>
-        /// If OnAccept returns false, the socket stays registered but no receive is started.
+        /// If OnAccept returns false, no receive is started and the socket is closed.
         /// </summary>
         private void SocketAccept(Socket SocketHandle)
         {
@@ -795,6 +795,10 @@ namespace LansaLin.Sock
                 if (OnAccept(sock.SockId, sock.SendQueue))
                 {
                     StartReceive(sock.SockId);
+                }
+                else
+                {
+                    ErrorHandler(sock, (Exception)null);
                 }
             }
             catch (Exception e)
@@ -902,8 +906,8 @@ namespace LansaLin.Sock
 
         /// <summary>
         /// Runs on the event thread. The socket is disposed before the fields are cleared and
-        /// before OnError is called. A second error event for the same socket still clears and
-        /// disposes whatever socket is currently held.
+        /// before OnError is called. The held fields are cleared only if they still belong to
+        /// this socket.
         /// </summary>
         private void ___ErrorHandler(SockStruct sock, Exception e)
         {
@@ -921,9 +925,12 @@ namespace LansaLin.Sock
 
             try
             {
-                _mySocketId = null;
-                Utils.SafeDispose(ref _mySocketStruct);
-                _mySocketSendQueue = null;
+                if (_mySocketId == SockId)
+                {
+                    _mySocketId = null;
+                    Utils.SafeDispose(ref _mySocketStruct);
+                    _mySocketSendQueue = null;
+                }
             }
             catch (Exception e2) { D.Dump(D.LEVEL.ERROR, e2); }
 
