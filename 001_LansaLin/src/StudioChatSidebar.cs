@@ -25,6 +25,7 @@ namespace LansaLin
         internal StudioChatSidebar()
         {
             DoubleBuffered = true;
+            ResizeRedraw = true;
             BackColor = Color.FromArgb(250, 250, 250);
         }
 
