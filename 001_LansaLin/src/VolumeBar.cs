@@ -100,7 +100,7 @@ namespace LansaLin
             v = Math.Min(Maximum, Math.Max(Minimum, v));
             Value = v;
 
-            ValueChangedEvent(Value);
+            ValueChangedEvent?.Invoke(Value);
             this.Invalidate();
         }
 
