@@ -26,6 +26,10 @@ namespace LansaLin
         {
             this.Name = name;
             this.InitializeComponent();
+
+            this.Maximum = 100;
+            this.Minimum = 0;
+            this.Value = 50;
         }
 
         public int Maximum { get; set; }
