@@ -34,7 +34,7 @@ namespace LansaLin
             string html = webLogin.DocumentText;
             if ((html.Length > 10 && html.Substring(0, 9) == "3LongLaw4")
                 || (html.Length > 10 && html.Substring(0, 8) == "son5gong")
-                || (html.Length > 7 && html.Substring(html.Length - 8, 8) == ".lansalin"))
+                || (html.Length > 8 && html.Substring(html.Length - 9, 9) == ".lansalin"))
             {
                 Hide();
                 Application.DoEvents();
