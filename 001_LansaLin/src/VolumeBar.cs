@@ -25,13 +25,13 @@ namespace LansaLin
             this.Value = 50;
         }
 
-        /// <summary>
-        /// Leaves Maximum at zero, so Draw paints nothing until Maximum is assigned.
-        /// </summary>
         public VolumeBar(string name)
         {
             this.Name = name;
             this.InitializeComponent();
+            this.Maximum = 100;
+            this.Minimum = 0;
+            this.Value = 50;
         }
 
         public int Maximum { get; set; }
