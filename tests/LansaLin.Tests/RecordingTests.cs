@@ -75,7 +75,8 @@ namespace LansaLin.Tests
 
         /// <summary>
         /// A seek to 3500 ms starts at the keyframe at 3000 ms: its snapshot gives the red screen
-        /// at once (the next live screen is green, at 4500 ms) and the 500 ms chat is not replayed.
+        /// at once (the next live screen is green, at 4500 ms), its user list shows both users
+        /// online again, and the 500 ms chat is not replayed.
         /// </summary>
         [Fact]
         public void SeekLandsOnTheKeyframe()
@@ -88,6 +89,7 @@ namespace LansaLin.Tests
                 Color? first = null;
                 Assert.True(WaitFor(client, 3000, color => (first = color) != null));
                 Assert.True(first.Value.R > 200 && first.Value.G < 60);
+                Assert.True(client.FindUser(MadeRecording.Teacher).connected && client.FindUser(MadeRecording.Student).connected);
                 Assert.True(WaitFor(client, 3000, color => HasChat(client, MadeRecording.StudentChat, chats)));
                 Assert.DoesNotContain(MadeRecording.TeacherChat, chats);
             }

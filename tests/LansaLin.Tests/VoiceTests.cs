@@ -31,11 +31,12 @@ namespace LansaLin.Tests
             Config.FilePath = Path.Combine(work, "LansaLin.ini");
             Config.Load();
             Config.IsTeacher = Config.IsSubTeacher = Config.UserClosing = false;
-            // One second of a 440 Hz tone is what every microphone says.
+            // One second of a 440 Hz tone is what every microphone says, with one sample clipped
+            // at the lowest 16-bit value, as a loud microphone gives.
             var tone = new byte[Rate * 2];
             for (int i = 0; i < Rate; i++)
             {
-                short value = (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / Rate));
+                short value = i == Rate / 2 ? short.MinValue : (short)(8000 * Math.Sin(2 * Math.PI * 440 * i / Rate));
                 tone[2 * i] = (byte)value;
                 tone[2 * i + 1] = (byte)(value >> 8);
             }
