@@ -436,7 +436,7 @@ namespace LectureServer
             SendTo(target, pb);
         }
 
-        /// <summary>The rows frmMain.2.cs:485-531 reads: begin, then key,remaining seconds,base64 name.</summary>
+        /// <summary>The rows frmMain.HandleParticipantModerationMessage reads: begin, then key,remaining seconds,base64 name.</summary>
         private void SendKickList(User user)
         {
             PutBuffer pb = SysMsg("@participant-kicks:begin");
