@@ -32,7 +32,7 @@ namespace LansaLin
             return new ChatOutputStruct(CHAT_OUTPUT_CODE.USER_INFO, null)
             {
                 UserKey = UserKey,
-                UserLoginId = client.GetUserLoginId(UserKey),
+                UserLoginId = client.GetUserAlias(UserKey),
             };
         }
 
@@ -41,7 +41,7 @@ namespace LansaLin
             return new ChatOutputStruct(CHAT_OUTPUT_CODE.CHAT, BytesToStr(BytesStr))
             {
                 UserKey = UserKey,
-                UserLoginId = client.GetUserLoginId(UserKey),
+                UserLoginId = client.GetUserAlias(UserKey),
                 Ticks = Ticks,
             };
         }
@@ -51,8 +51,8 @@ namespace LansaLin
             return new ChatOutputStruct(CHAT_OUTPUT_CODE.WHISPER, BytesToStr(BytesStr))
             {
                 UserKey = Sender,
-                UserLoginId = client.GetUserLoginId(Sender),
-                RecvUserLoginId = client.GetUserLoginId(Receiver),
+                UserLoginId = client.GetUserAlias(Sender),
+                RecvUserLoginId = client.GetUserAlias(Receiver),
                 Ticks = Ticks,
             };
         }

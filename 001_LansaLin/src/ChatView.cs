@@ -82,7 +82,7 @@ namespace LansaLin
                 // instead of a server lookup.
                 if (ClientVar.myClient != null && ClientVar.myClient.IsReady)
                 {
-                    return ClientVar.myClient.GetUserLoginId(selectedUser);
+                    return ClientVar.myClient.GetUserAlias(selectedUser);
                 }
                 return selectedUserName;
             }
@@ -677,11 +677,11 @@ namespace LansaLin
             {
                 if (ClientVar.myClient.GetUserMuted(selectedUser))
                 {
-                    ClientVar.myClient.SendCommand(CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_ON, ClientVar.myClient.GetUserLoginId(selectedUser));
+                    ClientVar.myClient.SendCommand(CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_ON, ClientVar.myClient.GetUserAlias(selectedUser));
                 }
                 else
                 {
-                    ClientVar.myClient.SendCommand(CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_OFF, ClientVar.myClient.GetUserLoginId(selectedUser));
+                    ClientVar.myClient.SendCommand(CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_OFF, ClientVar.myClient.GetUserAlias(selectedUser));
                 }
             }
         }
@@ -711,7 +711,7 @@ namespace LansaLin
         {
             if (selectedUser != uint.MaxValue)
             {
-                ClientVar.myClient.SendCommand(CHAT_COMMAND.CASTER_ON, ClientVar.myClient.GetUserLoginId(selectedUser));
+                ClientVar.myClient.SendCommand(CHAT_COMMAND.CASTER_ON, ClientVar.myClient.GetUserAlias(selectedUser));
             }
         }
 

@@ -545,7 +545,7 @@ namespace LansaLin
 				return;
 			}
 
-			string selectedLoginId = ClientVar.myClient.GetUserLoginId(selectedKey);
+			string selectedAlias = ClientVar.myClient.GetUserAlias(selectedKey);
 
 			USER_LEVEL_CODE orgLevel = ClientVar.myClient.GetUserLevel(selectedKey);
 			bool isMuted = ClientVar.myClient.GetUserMuted(selectedKey);
@@ -556,7 +556,7 @@ namespace LansaLin
 			// but the teacher also needs student-to-student whispering to be allowed.
 			if (!Config.IsTeacher && !ClientVar.myClient.LectureInfo.AllowWhisper)
 				whisperable = false;
-			if (!Config.IsTeacher && !ClientVar.myClient.LectureInfo.AllowWhisperStudent2Student && !selectedLoginId.Equals(ClientVar.myClient.TeacherAlias))
+			if (!Config.IsTeacher && !ClientVar.myClient.LectureInfo.AllowWhisperStudent2Student && !selectedAlias.Equals(ClientVar.myClient.TeacherAlias))
 				whisperable = false;
 
 			// Moderation items show for teachers and staff; granting staff rights shows only for
@@ -577,7 +577,7 @@ namespace LansaLin
 			// Every action is disabled for the caller's own entry.
 			bool bTMenu2 = (selectedKey != ClientVar.myClient.MyUserKey);
 
-			tsmChatSecret.Checked = cbChatBox.IsWhisperOpen(selectedLoginId);
+			tsmChatSecret.Checked = cbChatBox.IsWhisperOpen(selectedAlias);
             tsmChatSecret.Text = tsmChatSecret.Checked ? "1:1 비밀채팅 종료" : "1:1 비밀채팅";
             tsmChatFilter.Text = "이 참여자 채팅만 보기";
             tsmUserOut.Text = "강의실에서 내보내기";
@@ -896,7 +896,7 @@ namespace LansaLin
 
             // userKey uint.MaxValue means no panel user; it is stored in the tag as text and
             // checked by the click handlers. Any failure here cancels the menu.
-            string avpLoginId = string.Empty;
+            string avpAlias = string.Empty;
 			uint userKey = uint.MaxValue;
 			{
 				try
@@ -909,7 +909,7 @@ namespace LansaLin
                     }
 					else
 					{
-						avpLoginId = ClientVar.myClient.GetUserLoginId(userKey);
+						avpAlias = ClientVar.myClient.GetUserAlias(userKey);
 					}
 				}
                 catch
@@ -917,7 +917,7 @@ namespace LansaLin
                     e.Cancel = true;
                 }
 			}
-            tsmAvpUserName.Text = avpLoginId;
+            tsmAvpUserName.Text = avpAlias;
 			tsmAvpUserName.Tag = userKey.ToString();
 		}
 

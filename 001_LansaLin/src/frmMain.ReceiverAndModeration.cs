@@ -294,7 +294,7 @@ namespace LansaLin
                 layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 32));
                 layout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
                 layout.RowStyles.Add(new RowStyle(SizeType.Absolute, 36));
-                layout.Controls.Add(new Label() { Text = client.GetUserLoginId(key) +
+                layout.Controls.Add(new Label() { Text = client.GetUserAlias(key) +
                     "님을 강퇴하시겠습니까?", Dock = DockStyle.Fill,
                     TextAlign = ContentAlignment.MiddleLeft }, 0, 0);
                 TextBox time = new TextBox() { Name = "kickMinutes", MaxLength = 5 };

@@ -579,7 +579,7 @@ namespace LansaLin
             // For action 2, "on" means chat is allowed, which is the inverse of muted.
             return action == 2 ? !client.GetUserMuted(key)
                 : action == 0 ? client.IsUserCaster(key)
-                : action == 3 && cbChatBox.IsWhisperOpen(client.GetUserLoginId(key));
+                : action == 3 && cbChatBox.IsWhisperOpen(client.GetUserAlias(key));
         }
 
         private string ParticipantActionTip(uint key, int action)
@@ -703,7 +703,7 @@ namespace LansaLin
             else if (action == 2)
                 client.SendCommand(client.GetUserMuted(key) ? CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_ON : CHAT_COMMAND.USER_SEND_CHAT_ALLOWED_OFF, target);
             else
-                cbChatBox.ToggleWhisperChat(client.GetUserLoginId(key));
+                cbChatBox.ToggleWhisperChat(client.GetUserAlias(key));
             lvExUsers.Invalidate();
         }
     }

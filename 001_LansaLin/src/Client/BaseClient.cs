@@ -326,7 +326,7 @@ namespace LansaLin.Client
             }
         }
        
-        public string GetUserLoginId(uint UserKey)
+        public string GetUserAlias(uint UserKey)
         {
             ClientUserStruct user = FindUser(UserKey);
             if (user == null) return String.Empty;

@@ -19,7 +19,7 @@ namespace LansaLin.Client
         bool AmICaster { get; }
         TimeSpan MyOnAirTime { get; }
         ClientUserStruct FindUser(uint UserKey);
-        string GetUserLoginId(uint UserKey);
+        string GetUserAlias(uint UserKey);
         USER_LEVEL_CODE GetUserLevel(uint UserKey);
         bool GetUserMuted(uint UserKey);
         bool IsUserCaster(uint UserKey);

@@ -320,7 +320,7 @@ namespace LansaLin.Client
 		//////////////////////////////////////////////////////////////////////////
 		// 사용자의 정보를 읽어내는 인터페이스 USER_LEVEL_CODE
 		//////////////////////////////////////////////////////////////////////////
-		public string GetUserLoginId(uint UserKey) {
+		public string GetUserAlias(uint UserKey) {
 			return FindUser(UserKey).UserAlias;
 		}
 
