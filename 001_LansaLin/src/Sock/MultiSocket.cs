@@ -798,7 +798,7 @@ namespace LansaLin.Sock
                 }
                 else
                 {
-                    ErrorHandler(sock, (Exception)null);
+                    Close(sock.SockId);
                 }
             }
             catch (Exception e)
