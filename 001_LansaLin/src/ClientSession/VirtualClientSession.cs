@@ -136,6 +136,10 @@ namespace LansaLin.ClientSession
 			int k = 0;
 			while (true)
 			{
+				// The pictures after k, wrapping past the last picture back to the first; NextIndex
+				// wraps k only after the reads.
+				int k1 = (k + 1) % imageBytes.Length;
+				int k2 = (k + 2) % imageBytes.Length;
 				switch ((BITMAP_TEST_MODE)j)
 				{
 				case BITMAP_TEST_MODE.ALL:
@@ -159,9 +163,7 @@ namespace LansaLin.ClientSession
 					break;
 				case BITMAP_TEST_MODE.ALL_ALL:
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
-					// Reads k + 1, k + 2 and similar here and below, wrapping past the last picture
-					// back to the first; NextIndex wraps k only after the read.
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
 					Send(_SendQueue2, 500);
 					k = NextIndex(k + 2, imageBytes.Length);
 					break;
@@ -172,17 +174,17 @@ namespace LansaLin.ClientSession
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 					Send(_SendQueue2, 300);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
 					Send(_SendQueue2, 300);
 
 					k = NextIndex(k + 2, imageBytes.Length);
 					break;
 				case BITMAP_TEST_MODE.ALL_PART:
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
 					Send(_SendQueue2, 300);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 					Send(_SendQueue2, 300);
 
 					k = NextIndex(k + 2, imageBytes.Length);
@@ -194,13 +196,13 @@ namespace LansaLin.ClientSession
 					// together with the next picture's first half.
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
 					Send(_SendQueue2, 300);
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
 					Send(_SendQueue2, 300);
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
 					k = NextIndex(k + 3, imageBytes.Length);
 					break;
@@ -209,11 +211,11 @@ namespace LansaLin.ClientSession
 					Send(_SendQueue2, 300);
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
 					Send(_SendQueue2, 300);
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
 					k = NextIndex(k + 3, imageBytes.Length);
 					break;
@@ -222,12 +224,12 @@ namespace LansaLin.ClientSession
 					Send(_SendQueue2, 300);
 					EnqueueScreenBitmap(_SendQueue2, imageBytes[k], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
 
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 1) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k1], ENQUEUE_SCREEN_BITMAP_MODE.FIRST_HALF);
 					Send(_SendQueue2, 300);
 					// Sends the second half of picture k + 2 before its full update, not the
 					// second half of k + 1.
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
-					EnqueueScreenBitmap(_SendQueue2, imageBytes[(k + 2) % imageBytes.Length], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.SECOND_HALF);
+					EnqueueScreenBitmap(_SendQueue2, imageBytes[k2], ENQUEUE_SCREEN_BITMAP_MODE.ALL);
 					Send(_SendQueue2, 300);
 
 					k = NextIndex(k + 3, imageBytes.Length);
