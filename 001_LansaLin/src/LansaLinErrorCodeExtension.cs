@@ -200,14 +200,6 @@ namespace LansaLin
                         return "Permission is full";
                     case LANSALIN_ERROR_CODE.AUDIO_DEVICE_LOST:
                         return "Audio device is removed";
-                    case LANSALIN_ERROR_CODE.NUM_GEN_FULL:
-                        break;
-                    case LANSALIN_ERROR_CODE.NOT_VOD_FILE:
-                        break;
-                    case LANSALIN_ERROR_CODE.VOD_OLD_VERSION:
-                        break;
-                    case LANSALIN_ERROR_CODE.NOT_FOUND_VOD_FILE:
-                        break;
                     case LANSALIN_ERROR_CODE.CHAT_ENABLED:
                         return "The chat function is enabled";
                     case LANSALIN_ERROR_CODE.TEACHER_INVAILD_USER:
