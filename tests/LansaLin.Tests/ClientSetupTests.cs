@@ -53,6 +53,17 @@ namespace LansaLin.Tests
             }
         }
 
+        /// <summary>
+        /// xdotool's search fails when a window closes while it reads the window tree (the progress
+        /// box does as the done box opens), so a failed run is tried again.
+        /// </summary>
+        int Xdotool(params string[] args)
+        {
+            var code = Run("xdotool", args);
+            for (var attempt = 1; attempt < 3 && code != 0; attempt++) code = Run("xdotool", args);
+            return code;
+        }
+
         /// <summary>Ids of the processes whose command line names the path (Linux /proc).</summary>
         static int[] Processes(string path)
         {
@@ -110,10 +121,10 @@ namespace LansaLin.Tests
             using (var setup = Start(Setup))
             {
                 // The role dialog: the teacher option, then the install button; then the done box.
-                Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin ",
+                Assert.Equal(0, Xdotool("search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin ",
                     "sleep", "2", "mousemove", "--window", "%1", "40", "64", "click", "1",
                     "sleep", "1", "mousemove", "--window", "%1", "216", "118", "click", "1"));
-                Assert.Equal(0, Run("xdotool", "search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
+                Assert.Equal(0, Xdotool("search", "--sync", "--onlyvisible", "--pid", setup.Id.ToString(), "--name", "^LansaLin$",
                     "sleep", "2", "windowfocus", "--sync", "%1", "key", "Return"));
                 // A window left on the display by an earlier test can take the focus back before
                 // the key lands, so the done box is answered again until the setup ends.
