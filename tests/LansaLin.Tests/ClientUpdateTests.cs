@@ -48,7 +48,8 @@ namespace LansaLin.Tests
             Assert.Contains(boxes, text => text.Contains("3.0.5"));
             Assert.True(exited, string.Join(" | ", boxes));
             string started = Path.Combine(work, "started.txt");
-            Assert.True(WaitFor(() => File.Exists(started)));
+            // The stand-in installer makes the file before it writes the arguments into it.
+            Assert.True(WaitFor(() => File.Exists(started) && File.ReadAllText(started).Length != 0));
             Assert.Equal("/update=3.0.5", File.ReadAllText(started).Trim());
         }
 
