@@ -119,6 +119,26 @@ namespace LansaLin.Tests
         }
 
         /// <summary>
+        /// A recording named *.wav opens the virtual test session, whose picture folder this
+        /// machine lacks: the player started from a vod link keeps running.
+        /// </summary>
+        [Fact]
+        public void VirtualSessionWithoutItsPicturesKeepsThePlayerRunning()
+        {
+            string wav = Path.Combine(folder, "lecture.wav");
+            File.Copy(file, wav);
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LansaLin.exe") + "\" \"lansalinv1://vod?vod=" + wav + "\"")
+                { UseShellExecute = false, WorkingDirectory = folder };
+            start.EnvironmentVariables["HOME"] = folder;
+            using (var player = Process.Start(start))
+            {
+                bool ended = player.WaitForExit(8000);
+                if (!ended) { player.Kill(); player.WaitForExit(); }
+                Assert.False(ended);
+            }
+        }
+
+        /// <summary>
         /// VodMp4Export with the ffmpeg placed beside the program writes an MP4 that ffprobe reads
         /// as 6 seconds long.
         /// </summary>

@@ -61,8 +61,8 @@ namespace LansaLin.ClientSession
 			}
 			myClient.ClientRecv_CasterInfo(casterCenter);
 
-			// The image thread loops forever and never checks for disposal, so it stops only when
-			// FreeRessources disposes it.
+			// With pictures to replay, the image thread loops forever and never checks for disposal,
+			// so it stops only when FreeRessources disposes it.
 			myImageThread = new PortThread(
 				PORT_THREAD_PRIORITY.BELOW_NORMAL,
 				"VirtualClientImageThread",
@@ -81,7 +81,12 @@ namespace LansaLin.ClientSession
 			///////////////////////////////////////////////////////////////////////
 			// 이미지 파일들을 미리 byte[][] 로 변환해서 준비해 놓는다.
 
-			string[] files = Directory.GetFiles(@"D:\work\라이브샘용 짤방\큰 이미지들", "*.jpg");
+			string folder = @"D:\work\라이브샘용 짤방\큰 이미지들";
+			// Without this folder, or with no picture in it, there is nothing to replay: the thread
+			// ends and the session stays without a screen.
+			string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.jpg") : new string[0];
+			if (files.Length == 0)
+				return;
 			// Each entry holds one image's encoded packets: entry 0 is the size packet, the last
 			// entry is the end marker, and the ones in between are the bitmap parts.
 			byte[][][] imageBytes = new byte[files.Length][][];
